@@ -1,0 +1,35 @@
+namespace Renlaza.Multitenant.Server
+{
+    using Renlaza.Common.Entities;
+
+    /// <summary>
+    /// Configuración de aplicaciones en sitios web
+    /// </summary>
+    public class ApplicationWebSiteInfo
+    {
+        /// <summary>
+        /// Gets or sets id de aplicación
+        /// </summary>
+        public ApplicationCode Application { get; set; }
+
+        /// <summary>
+        /// Gets or sets display name de sitio web
+        /// </summary>
+        public string DisplayName { get; set; }
+
+        /// <summary>
+        /// Gets or sets identificador unico
+        /// </summary>
+        public int Id { get; set; }
+
+        /// <summary>
+        /// Gets or sets nombre de sitio web
+        /// </summary>
+        public string Name { get; set; }
+
+        /// <summary>
+        /// Gets or sets el orden de instalación
+        /// </summary>
+        public int Order { get; set; }
+    }
+}

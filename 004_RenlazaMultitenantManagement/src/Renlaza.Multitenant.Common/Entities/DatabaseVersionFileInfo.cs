@@ -1,0 +1,17 @@
+#region Usings
+
+using System.IO;
+#endregion
+
+namespace Renlaza.MultiTenant.Databases
+{
+    public class DatabaseVersionFileInfo
+    {
+        #region NunPublics Method
+
+        public Stream Data { get; set; }
+
+        public string FileName { get; set; }
+        #endregion
+    }
+}
