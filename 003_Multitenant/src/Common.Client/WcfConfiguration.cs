@@ -2,7 +2,9 @@ namespace Renlaza.Multitenant.WS
 {
     using System.ServiceModel;
     using System.ServiceModel.Channels;
-    using Microsoft.Practices.Unity;
+    using Unity;
+    using Unity.Extension;
+    using Unity.Lifetime;
 
     /// <summary>
     /// Configuración de conexion wcf

@@ -4,7 +4,9 @@ namespace Renlaza.Multitenant
     using Renlaza.Multitenant.Infrastructure.Data;
     using Renlaza.Multitenant.Interfaces;
     using MediatR;
-    using Microsoft.Practices.Unity;
+    using Unity;
+    using Unity.Extension;
+    using Unity.Lifetime;
 
     /// <summary>
     /// Extensor de contenedor de inyección de dependencias Unity para la librería de multitenant

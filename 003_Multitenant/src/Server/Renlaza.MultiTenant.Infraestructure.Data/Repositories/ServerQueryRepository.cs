@@ -2,7 +2,6 @@ using Renlaza.Common.Entities;
 using Renlaza.Common.Exceptions;
 using Renlaza.Common.Extensions;
 using Renlaza.Common.Util;
-using Renlaza.MultiTenant.Infrastructure.Data.Enums;
 using Renlaza.Multitenant.Infrastructure.Data;
 using Renlaza.Multitenant.Server.Models;
 using Renlaza.Multitenant.Server.Repositories;
@@ -69,21 +68,19 @@ namespace Renlaza.MultiTenant.Infraestructure.Data.Repositories
         {
             using (var context = CreateContext())
             {
-                var coreTasks = await context.ServerRole.Where(x => x.Type == ServerType.Appl).ToListAsync();
-                var back = await context.ServerRole.Where(x => x.Type == ServerType.Middle).ToListAsync();
-                var task = await context.ServerRole.Where(x => x.Type == ServerType.Task).ToListAsync();
-                var web = await context.ServerRole.Where(x => x.Type != ServerType.Appl).ToListAsync();
-
-                var apllications = await context.ServerSetupApp.Where(x => x.Active && x.Type == ServerType.Task).ToListAsync();
-                var webApplications = await context.ServerSetupApp.Where(x => x.Active && x.Type == ServerType.Appl).ToListAsync();
+                var roles = await context.ServerRole.Where(x => x.ServerId == serverId).ToListAsync();
+                var applications = await context.SetupApplication
+                    .Join(context.ServerRole.Where(x => x.ServerId == serverId), x => x.ServerRoleId, role => role.Id, (x, role) => new { x, role.Type })
+                    .LeftJoin(context.Application, s => s.x.Application, a => a.Id, (s, a) => new ServerSetupAppModel { Application = s.x.Application, ApplicationName = a.Name, Path = s.x.Path, ProductVersion = s.x.ProductVersion, Type = s.Type, Version = s.x.ApplicationVersion })
+                    .ToListAsync();
 
                 var result = new ServerConfiguredRolesModel
                 {
-                    Back = back.Select(x => new ServerRolesModel { Id = x.Id, Type = x.Type.ToString(), ServerId = x.ServerId}).ToList(),
-                    Task = task.Select(x => new ServerRolesModel { Id = x.Id, Type = x.Type.ToString(), ServerId = x.ServerId }).ToList(),
-                    Web = web.Select(x => new ServerRolesModel { Id = x.Id, Type = x.Type.ToString(), ServerId = x.ServerId }).ToList(),
-                    Apllications = apllications.Select(x => new ServerSetupAppModel { Id = x.Id, ServerId = x.ServerId, Type = x.Type, SetupApp = x.SetupApp, Name = x.SetupApp.Name, }).ToList(),
-                    WebApplications = webApplications.Select(x => new ServerSetupAppModel {  Id = x.Id, ServerId = x.ServerId, Type = x.Type, SetupApp = x.SetupApp, Name = x.SetupApp.Name }).ToList(),
+                    DatabaseRole = roles.Any(x => x.Type == ServerType.DatabaseServer),
+                    ServiceRole = roles.Any(x => x.Type == ServerType.WindowsServer),
+                    Services = applications.Where(x => x.Type == ServerType.WindowsServer).ToList(),
+                    WebConsoles = applications.Where(x => x.Type == ServerType.WebServer).ToList(),
+                    WebRole = roles.Any(x => x.Type == ServerType.WebServer)
                 };
 
                 return result;

@@ -1,6 +1,5 @@
 using Renlaza.Common.Exceptions;
 using Renlaza.Common.Util;
-using Renlaza.MultiTenant.Infrastructure.Data.Enums;
 using Renlaza.Multitenant.Infrastructure.Data;
 using Renlaza.Multitenant.Server;
 using Renlaza.Multitenant.Server.Repositories;

@@ -175,7 +175,7 @@ namespace Renlaza.Multitenant.Server.Commands
                     //Productos a guardar
                     var spInfo = services.Select(x => new ServerRegistryInfo()
                     {
-                        AppCode = ApplicationCode.GenericService,
+                        AppCode = x.Application,
                         CurrentVersion = x.Version,
                         InstallPath = x.Path,
                         ProductVersion = LicenseVersionCode.Service,

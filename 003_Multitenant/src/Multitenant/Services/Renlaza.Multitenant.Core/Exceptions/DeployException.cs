@@ -1,6 +1,17 @@
 namespace Renlaza.Multitenant.Exceptions
 {
     /// <summary>
+    /// Error de un despliegue de tenant.
+    /// </summary>
+    [System.Serializable]
+    public class MultitenantDeployException : Renlaza.Common.CodeException<DeployExceptionCode>
+    {
+        public MultitenantDeployException(DeployExceptionCode code) : base(code)
+        {
+        }
+    }
+
+    /// <summary>
     /// Define los códigos de error para el manejo de despliegues
     /// </summary>
     public enum DeployExceptionCode
@@ -13,6 +24,10 @@ namespace Renlaza.Multitenant.Exceptions
         /// <summary>
         /// No se puede encontrar el archivo de configuración
         /// </summary>
-        ConfigurationNotFound = 1
+        ConfigurationNotFound = 1,
+
+        DbUpgradeFailed = 2,
+
+        TenantUnavailable = 3
     }
 }

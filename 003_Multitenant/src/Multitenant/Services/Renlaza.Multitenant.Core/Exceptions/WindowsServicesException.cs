@@ -1,6 +1,17 @@
 namespace Renlaza.Multitenant.Exceptions
 {
     /// <summary>
+    /// Error de un servicio Windows del agente.
+    /// </summary>
+    [System.Serializable]
+    public class MultitenantWindowsServicesException : Renlaza.Common.CodeException<WindowsServicesExceptionCode>
+    {
+        public MultitenantWindowsServicesException(WindowsServicesExceptionCode code) : base(code)
+        {
+        }
+    }
+
+    /// <summary>
     /// Define los errores de los servicios windows
     /// </summary>
     public enum WindowsServicesExceptionCode
@@ -9,5 +20,7 @@ namespace Renlaza.Multitenant.Exceptions
         /// No se encuentra el servicio
         /// </summary>
         NotFound = 0,
+
+        MissingExecutable = 1,
     }
 }

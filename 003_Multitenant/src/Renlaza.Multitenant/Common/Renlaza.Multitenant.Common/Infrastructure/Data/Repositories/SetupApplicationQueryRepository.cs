@@ -37,10 +37,11 @@ namespace Renlaza.MultiTenant.Infraestructure.Data.Repositories
                         })
                         .Distinct();
 
-                    applicationsResult = await context.Application
+                    applicationsResult = (await context.Application
                         .SelectMany(
                             a => sub.Where(sa => (int)sa.Application == (int)a.Id),
                             (a, sa) => new { a, sa })
+                        .ToListAsync())
                         .GroupBy(
                             g => new { g.a.Id, g.a.Name, g.a.IsSuite },
                             g => new { g.a, g.sa.ApplicationVersion })
@@ -50,7 +51,7 @@ namespace Renlaza.MultiTenant.Infraestructure.Data.Repositories
                             Name = g.Key.Name,
                             Versions = g.Select(x => x.ApplicationVersion).ToList()
                         })
-                        .ToListAsync();
+                        .ToList();
                 }
             }
             catch (System.Exception ex)
@@ -66,38 +67,7 @@ namespace Renlaza.MultiTenant.Infraestructure.Data.Repositories
             int serverRoleId,
             string version)
         {
-            WindowsServiceModel serviceResult = null;
-
-            try
-            {
-                using (MultiTenantCommonContext context = this.CreateContext())
-                {
-                    var base1 = await context.WindowsServices
-                        .Where(ws => ws.Id == serviceId)
-                        .Select(ws => new KeyModel<string, int, string, string>()
-                        {
-                            Value1 = ws.Name,
-                            Value2 = ws.RequiredRole,
-                            Value3 = ws.Id,
-                            Value4 = ws.Name
-                        })
-                        .FirstOrDefaultAsync();
-
-                    serviceResult = new WindowsServiceModel()
-                    {
-                        Id = base1.Value2,
-                        Name = base1.Value1,
-                        NameLower = base1.Value1.ToLower(),
-                        Parameter = base1.Value3
-                    };
-                }
-            }
-            catch (System.Data.Entity.Infrastructure.DbUpdateException dbEx)
-            {
-                ExceptionHandler.HandleException(dbEx);
-            }
-
-            return serviceResult;
+            return (await this.ListServices(ws => ws.Id == serviceId, serverRoleId, version)).FirstOrDefault();
         }
 
         public async Task<List<WindowsServiceModel>> GetServices(
@@ -105,37 +75,50 @@ namespace Renlaza.MultiTenant.Infraestructure.Data.Repositories
             int serverRoleId,
             string version = null)
         {
+            return await this.ListServices(ws => ws.Application == application, serverRoleId, version);
+        }
+
+        /// <summary>
+        /// Servicios del catálogo instalables en el rol de servicios Windows con la versión de servicios indicada.
+        /// </summary>
+        private async Task<List<WindowsServiceModel>> ListServices(
+            System.Linq.Expressions.Expression<System.Func<ApplicationWindowsServiceInfo, bool>> filter,
+            int serverRoleId,
+            string version)
+        {
             List<WindowsServiceModel> servicesResult = null;
 
             try
             {
                 using (MultiTenantCommonContext context = this.CreateContext())
                 {
-                    var base1 = await context.WindowsServices
-                        .Where(ws => ws.Application == application && ws.Version == version && ws.ServerRoleId == serverRoleId)
-                        .Select(ws => new KeyModel<string, int, string, string>()
+                    var setups = context.SetupApplication
+                        .Where(sa => sa.ServerRoleId == serverRoleId && sa.Application == ApplicationCode.Control
+                            && (string.IsNullOrEmpty(version) || sa.ApplicationVersion == version))
+                        .Join(context.ServerRole, sa => sa.ServerRoleId, sr => sr.Id, (sa, sr) => new { sa, sr })
+                        .Join(context.Server, x => x.sr.ServerId, server => server.Id, (x, server) => new { x.sa, server.UrlAgent });
+
+                    servicesResult = await context.ApplicationWindowsService
+                        .Where(filter)
+                        .SelectMany(ws => setups, (ws, x) => new WindowsServiceModel()
                         {
-                            Value1 = ws.Name,
-                            Value2 = ws.RequiredRole,
-                            Value3 = ws.Id,
-                            Value4 = ws.Name
+                            Application = ws.Application,
+                            DisplayName = ws.DisplayName,
+                            FileName = ws.FileName,
+                            Name = ws.Name,
+                            Parameters = ws.Parameters,
+                            Path = x.sa.Path,
+                            ServerRoleId = x.sa.ServerRoleId,
+                            ServiceId = ws.Id,
+                            UrlAgent = x.UrlAgent,
+                            Version = x.sa.ApplicationVersion
                         })
                         .ToListAsync();
-
-                    servicesResult = base1
-                        .Select(r => new WindowsServiceModel()
-                        {
-                            Id = r.Value2,
-                            Name = r.Value1,
-                            NameLower = r.Value1.ToLower(),
-                            Parameter = r.Value3
-                        })
-                        .ToList();
                 }
             }
-            catch (System.Data.Entity.Infrastructure.DbUpdateException dbEx)
+            catch (System.Exception ex)
             {
-                ExceptionHandler.HandleException(dbEx);
+                ExceptionHandler.HandleException(ex);
             }
 
             return servicesResult;
@@ -150,28 +133,47 @@ namespace Renlaza.MultiTenant.Infraestructure.Data.Repositories
             {
                 using (MultiTenantCommonContext context = this.CreateContext())
                 {
-                    serversResult = await context.WebSites
-                        .Where(ws => ws.Application == application && ws.Version == version)
+                    var roles = await context.SetupApplication
+                        .Where(sa => sa.Application == application && sa.ApplicationVersion == version)
+                        .Join(context.ServerRole.Where(sr => sr.Type == ServerType.WebServer), sa => sa.ServerRoleId, sr => sr.Id, (sa, sr) => sr)
+                        .Join(context.Server, sr => sr.ServerId, server => server.Id, (sr, server) => new { RoleId = sr.Id, ServerId = server.Id, ServerName = server.Name })
+                        .Distinct()
+                        .ToListAsync();
+
+                    var roleIds = roles.Select(r => r.RoleId).ToList();
+                    var sites = await context.WebSite.Where(ws => roleIds.Contains(ws.ServerRoleId)).ToListAsync();
+                    var pools = await context.AppPool.Where(ap => roleIds.Contains(ap.ServerRoleId)).ToListAsync();
+
+                    serversResult = roles
+                        .OrderBy(r => r.ServerName)
                         .Select(r => new ServerWebApplicationModel()
                         {
-                            Id = r.ServerId,
-                            AppPools = r.AppPools
-                                .Select(site => new WebResourceModel()
+                            Pools = pools.Where(ap => ap.ServerRoleId == r.RoleId)
+                                .Select(ap => new WebResourceModel()
                                 {
-                                    Id = site.Id,
-                                    IsDafault = site.IsDefault,
-                                    Name = site.Name
+                                    Id = ap.Id,
+                                    IsDafault = sites.Any(ws => ws.ServerRoleId == r.RoleId && ws.IsDefault && ws.DefaultPoolName == ap.Name),
+                                    Name = ap.Name
                                 })
                                 .ToList(),
-                            Path = r.PhysicalPath,
-                            Name = r.Name
+                            ServerId = r.ServerId,
+                            ServerName = r.ServerName,
+                            ServerRoleId = r.RoleId,
+                            WebSites = sites.Where(ws => ws.ServerRoleId == r.RoleId)
+                                .Select(ws => new WebResourceModel()
+                                {
+                                    Id = ws.Id,
+                                    IsDafault = ws.IsDefault,
+                                    Name = ws.Name
+                                })
+                                .ToList()
                         })
-                        .ToListAsync();
+                        .ToList();
                 }
             }
-            catch (System.Data.Entity.Infrastructure.DbUpdateException dbEx)
+            catch (System.Exception ex)
             {
-                ExceptionHandler.HandleException(dbEx);
+                ExceptionHandler.HandleException(ex);
             }
 
             return serversResult;
@@ -186,20 +188,43 @@ namespace Renlaza.MultiTenant.Infraestructure.Data.Repositories
             {
                 using (MultiTenantCommonContext context = this.CreateContext())
                 {
-                    serversResult = await context.WebSites
-                        .Where(ws => ws.Application == application && ws.Version == version)
-                        .Select(r => new WebSiteModel()
+                    var setups = context.SetupApplication
+                        .Where(sa => sa.ServerRoleId == serverRoleId && sa.Application == application
+                            && (string.IsNullOrEmpty(version) || sa.ApplicationVersion == version))
+                        .Join(context.ServerRole, sa => sa.ServerRoleId, sr => sr.Id, (sa, sr) => new { sa, sr })
+                        .Join(context.Server, x => x.sr.ServerId, server => server.Id, (x, server) => new { x.sa, server.UrlAgent });
+                    var site = await context.WebSite
+                        .Where(ws => ws.ServerRoleId == serverRoleId)
+                        .OrderByDescending(ws => ws.IsDefault)
+                        .FirstOrDefaultAsync();
+
+                    serversResult = await context.ApplicationWebSite
+                        .Where(aws => aws.Application == application)
+                        .SelectMany(aws => setups, (aws, x) => new WebSiteModel()
                         {
-                            ServerId = r.ServerId,
-                            Path = r.PhysicalPath,
-                            Name = r.Name
+                            Application = aws.Application,
+                            DisplayName = aws.DisplayName,
+                            Id = aws.Id,
+                            Name = aws.Name,
+                            Order = aws.Order,
+                            Path = x.sa.Path,
+                            ServerRoleId = x.sa.ServerRoleId,
+                            UrlAgent = x.UrlAgent,
+                            Version = x.sa.ApplicationVersion
                         })
+                        .OrderBy(ws => ws.Order)
                         .ToListAsync();
+
+                    serversResult.ForEach(ws =>
+                    {
+                        ws.SiteName = site?.Name;
+                        ws.PoolName = site?.DefaultPoolName;
+                    });
                 }
             }
-            catch (System.Data.Entity.Infrastructure.DbUpdateException dbEx)
+            catch (System.Exception ex)
             {
-                ExceptionHandler.HandleException(dbEx);
+                ExceptionHandler.HandleException(ex);
             }
 
             return serversResult;

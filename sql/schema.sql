@@ -1,0 +1,101 @@
+-- Management database schema (PostgreSQL). Table and column names are the mappers' (upper case, quoted).
+-- The schema name is the program's "DatabaseSchema" setting; psql variable :schema (default multitenant).
+\if :{?schema}
+\else
+\set schema multitenant
+\endif
+CREATE SCHEMA IF NOT EXISTS :"schema";
+SET search_path TO :"schema";
+
+-- Maker's tables: applications and settings
+CREATE TABLE "APPLICATION" (
+    "APPL_ID" integer PRIMARY KEY,
+    "APPL_NAME" varchar(255) NOT NULL,
+    "APPL_IS_SUITE" boolean NOT NULL DEFAULT false
+);
+
+CREATE TABLE "SETTING" (
+    "SETT_APPL_ID" integer NOT NULL,
+    "SETT_NAME" varchar(255) NOT NULL,
+    "SETT_VALUE" text,
+    PRIMARY KEY ("SETT_APPL_ID", "SETT_NAME")
+);
+
+-- Servers part
+CREATE TABLE "APPLICATION_WEB_SITE" (
+    "WEAP_ID" serial PRIMARY KEY,
+    "WEAP_NAME" varchar(32) NOT NULL,
+    "WEAP_DISPLAY_NAME" varchar(250) NOT NULL,
+    "WEAP_APPL_ID" integer NOT NULL REFERENCES "APPLICATION" ("APPL_ID"),
+    "WEAP_ORDER" integer NOT NULL DEFAULT 0
+);
+
+CREATE TABLE "APPLICATION_WINDOWS_SERVICE" (
+    "WISE_ID" serial PRIMARY KEY,
+    "WISE_APPL_ID" integer NOT NULL REFERENCES "APPLICATION" ("APPL_ID"),
+    "WISE_FILE_NAME" varchar(50) NOT NULL,
+    "WISE_DISPLAY_NAME" varchar(50) NOT NULL,
+    "WISE_NAME" varchar(50) NOT NULL,
+    "WISE_PARAMETERS" varchar(50) NOT NULL
+);
+
+CREATE TABLE "SERVER" (
+    "SERV_ID" serial PRIMARY KEY,
+    "SERV_NAME" varchar(255) NOT NULL,
+    "SERV_OS_NAME" varchar(255),
+    "SERV_OS_ARCHITECTURE" varchar(255),
+    "SERV_OS_PACK" varchar(255),
+    "SERV_MEM_TOTAL" bigint,
+    "SERV_PROC_LOGICAL" integer,
+    "SERV_PROC_PHYSICAL" integer,
+    "SERV_PARENT" integer,
+    "SERV_URL_AGENT" varchar(500)
+);
+
+CREATE TABLE "SERVER_DETAIL_DISK" (
+    "SEDD_ID" serial PRIMARY KEY,
+    "SEDD_SERVER_ID" integer NOT NULL REFERENCES "SERVER" ("SERV_ID") ON DELETE CASCADE,
+    "SEDD_NAME" varchar(255),
+    "SEDD_TOTAL" bigint NOT NULL,
+    "SEED_FREE" bigint NOT NULL
+);
+
+CREATE TABLE "SERVER_ROLE" (
+    "SERO_ID" serial PRIMARY KEY,
+    "SERO_SERVER_ID" integer NOT NULL REFERENCES "SERVER" ("SERV_ID") ON DELETE CASCADE,
+    "SERO_TYPE" integer NOT NULL
+);
+
+CREATE TABLE "SETUP_APPLICATION" (
+    "SEAP_ID" serial PRIMARY KEY,
+    "SEAP_SERO_ID" integer NOT NULL REFERENCES "SERVER_ROLE" ("SERO_ID") ON DELETE CASCADE,
+    "SEAP_APPLICATION_ID" integer NOT NULL,
+    "SEAP_APPLICATION_VERSION" varchar(15) NOT NULL,
+    "SEAP_APPLICATION_PATH" varchar(255) NOT NULL,
+    "SEAP_PRODUCT_VERSION" integer NOT NULL
+);
+
+CREATE TABLE "WEB_SITE" (
+    "WSIT_ID" serial PRIMARY KEY,
+    "WSIT_SERO_ID" integer NOT NULL REFERENCES "SERVER_ROLE" ("SERO_ID") ON DELETE CASCADE,
+    "WSIT_NAME" varchar(255) NOT NULL,
+    "WSIT_DEFAULT" boolean NOT NULL DEFAULT false,
+    "WSIT_DEFAULT_POOLNAME" varchar(255)
+);
+
+CREATE TABLE "WEB_APPPOOL" (
+    "WAPO_ID" serial PRIMARY KEY,
+    "WAPO_SERO_ID" integer NOT NULL REFERENCES "SERVER_ROLE" ("SERO_ID") ON DELETE CASCADE,
+    "WAPO_NAME" varchar(255) NOT NULL
+);
+
+-- Catalogue: applications (ids are ApplicationCode), their web sites and Windows services
+INSERT INTO "APPLICATION" ("APPL_ID", "APPL_NAME", "APPL_IS_SUITE") VALUES
+    (1, 'AML', true), (2, 'AFI', true), (3, 'Control', false), (4, 'Server', false), (5, 'Generic service', false);
+
+INSERT INTO "APPLICATION_WEB_SITE" ("WEAP_NAME", "WEAP_DISPLAY_NAME", "WEAP_APPL_ID", "WEAP_ORDER") VALUES
+    ('aml', 'AML web console', 1, 1), ('amlapi', 'AML web services', 1, 2), ('afi', 'AFI web console', 2, 1);
+
+INSERT INTO "APPLICATION_WINDOWS_SERVICE" ("WISE_APPL_ID", "WISE_FILE_NAME", "WISE_DISPLAY_NAME", "WISE_NAME", "WISE_PARAMETERS") VALUES
+    (1, 'Renlaza.AML.Service.exe', 'AML processing service', 'AmlService', '-tenant'),
+    (2, 'Renlaza.AFI.Service.exe', 'AFI processing service', 'AfiService', '-tenant');
