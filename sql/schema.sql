@@ -99,3 +99,98 @@ INSERT INTO "APPLICATION_WEB_SITE" ("WEAP_NAME", "WEAP_DISPLAY_NAME", "WEAP_APPL
 INSERT INTO "APPLICATION_WINDOWS_SERVICE" ("WISE_APPL_ID", "WISE_FILE_NAME", "WISE_DISPLAY_NAME", "WISE_NAME", "WISE_PARAMETERS") VALUES
     (1, 'Renlaza.AML.Service.exe', 'AML processing service', 'AmlService', '-tenant'),
     (2, 'Renlaza.AFI.Service.exe', 'AFI processing service', 'AfiService', '-tenant');
+
+-- Tenants part
+CREATE TABLE "TENANT" (
+    "TENA_ID" serial PRIMARY KEY,
+    "TENA_ALIAS" varchar(255) NOT NULL UNIQUE,
+    "TENA_NAME" varchar(255) NOT NULL,
+    "TENA_CONTACTNAME" varchar(255),
+    "TENA_CONTACTPHONE" varchar(255),
+    "TENA_MAIL" varchar(255),
+    "TENA_DESCRIPTION" varchar(255),
+    "TENA_STATUS" integer NOT NULL DEFAULT 0,
+    "TENA_DB_SERVER" varchar(255),
+    "TENA_SCHEMA" varchar(255),
+    "TENA_USERNAME" varchar(255),
+    "TENA_PASSWORD" varchar(255),
+    "TENA_DB_PROVIDER" varchar(255),
+    "TENA_DB_TARGET" varchar(60),
+    "TENA_DB_ERROR" text,
+    "TENA_DB_CONFIG" text
+);
+
+CREATE TABLE "TENANT_APPLICATION" (
+    "ID" serial PRIMARY KEY,
+    "TENANT_ID" integer NOT NULL REFERENCES "TENANT" ("TENA_ID") ON DELETE CASCADE,
+    "SERVER_ROLE_ID" integer NOT NULL REFERENCES "SERVER_ROLE" ("SERO_ID") ON DELETE CASCADE,
+    "SERVER_ROLE_URL_AGENT" varchar(500),
+    "APPLICATION_ID" integer NOT NULL,
+    "APPLICATION_NAME" varchar(255),
+    "APPLICATION_DISPLAY_NAME" varchar(255),
+    "APPLICATION_PATH" varchar(500),
+    "APPLICATION_VERSION" varchar(15),
+    "WEB_SITE" varchar(255),
+    "WEB_APOOL" varchar(255),
+    "DEPLOY_STATUS" integer NOT NULL DEFAULT 0,
+    "ERROR_MESSAGE" text
+);
+
+CREATE TABLE "TENANT_WINDOWS_SERVICE" (
+    "ID" serial PRIMARY KEY,
+    "TENANT_ID" integer NOT NULL REFERENCES "TENANT" ("TENA_ID") ON DELETE CASCADE,
+    "SERVER_ROLE_ID" integer NOT NULL REFERENCES "SERVER_ROLE" ("SERO_ID") ON DELETE CASCADE,
+    "SERVER_ROLE_URL_AGENT" varchar(500),
+    "WINDOWS_SERVICE_ID" integer NOT NULL,
+    "APPLICATION_ID" integer NOT NULL,
+    "SERVICE_NAME" varchar(255),
+    "SERVICE_DISPLAY_NAME" varchar(255),
+    "SERVICE_FILE_NAME" varchar(255),
+    "SERVICE_PARAMETERS" varchar(255),
+    "SERVICE_PATH" varchar(500),
+    "SERVICE_VERSION" varchar(15),
+    "DEPLOY_STATUS" integer NOT NULL DEFAULT 0,
+    "ERROR_MESSAGE" text
+);
+
+CREATE TABLE "TENANT_DEPLOY" (
+    "TENANT_ID" integer PRIMARY KEY REFERENCES "TENANT" ("TENA_ID") ON DELETE CASCADE,
+    "CREATION_DATE" timestamp NOT NULL,
+    "BEGIN_DATE" timestamp,
+    "END_DATE" timestamp,
+    "DEPLOY_STATUS" integer NOT NULL
+);
+
+CREATE TABLE "TENANT_DEPLOY_ACTION" (
+    "ID" serial PRIMARY KEY,
+    "TENANT_ID" integer NOT NULL REFERENCES "TENANT" ("TENA_ID") ON DELETE CASCADE,
+    "CREATION_DATE" timestamp NOT NULL,
+    "RESOURCE_ID" integer NOT NULL,
+    "RESOURCE_TYPE" integer NOT NULL,
+    "DEPLOY_STATUS" integer NOT NULL,
+    "SERVER_ROLE_ID" integer,
+    "LAST_UPDATE" timestamp,
+    "ERROR_MESSAGE" text
+);
+
+CREATE TABLE "DATABASE_VERSIONS" (
+    "ID" serial PRIMARY KEY,
+    "DB_PROVIDER" integer NOT NULL,
+    "DB_VERSION" varchar(60) NOT NULL,
+    "RELEASE_DATE" timestamp NOT NULL,
+    "DB_DEPENDENCY_VERSION" integer REFERENCES "DATABASE_VERSIONS" ("ID"),
+    "DB_INFO" text,
+    UNIQUE ("DB_PROVIDER", "DB_VERSION")
+);
+
+CREATE TABLE "DATABASE_VERSIONS_PACKAGE" (
+    "VERSION_ID" integer PRIMARY KEY REFERENCES "DATABASE_VERSIONS" ("ID") ON DELETE CASCADE,
+    "FILE_NAME" varchar(255),
+    "FILE_HASH" varchar(64) NOT NULL,
+    "FILE_SIZE" bigint NOT NULL,
+    "FILE_DATA" bytea
+);
+
+-- Catalogue: the common Windows service every tenant with an application gets (application Server)
+INSERT INTO "APPLICATION_WINDOWS_SERVICE" ("WISE_APPL_ID", "WISE_FILE_NAME", "WISE_DISPLAY_NAME", "WISE_NAME", "WISE_PARAMETERS") VALUES
+    (4, 'Renlaza.Server.Service.exe', '{0} common services', '{0}CommonService', '-tenant {0}');

@@ -9,7 +9,6 @@ using Renlaza.Common.Business;
 using Renlaza.Common.Entities;
 using System;
 using Renlaza.Common.ServiceModel;
-using Renlaza.Common.Interfaces.Web;
 using Renlaza.Multitenant.Interfaces;
 
 #endregion

@@ -5,7 +5,6 @@ using Renlaza.Common.ServiceModel;
 using Renlaza.Common.Util;
 using Renlaza.MultiTenant.Tenants.Models;
 using Renlaza.MultiTenant.Tenants.Repositories;
-using Renlaza.Multitenant.Installation;
 using Renlaza.Multitenant.Server;
 using MediatR;
 using System;
@@ -75,7 +74,7 @@ namespace Renlaza.MultiTenant.Tenants.Queries
                 {
                     ResponseInfo appInfo = new ResponseInfo() { Id = app };
 
-                    if (app != ApplicationCode.None)
+                    if (webSites.Any(x => x.Application == app))
                     {
                         TenantWebSiteModel webModel = webSites.FirstOrDefault(x => x.Application == app);
                         appInfo.Application = webModel.ApplicationName;

@@ -1,7 +1,6 @@
 using Renlaza.Common.Exceptions;
 using Renlaza.Common.ServiceModel;
 using Renlaza.Multitenant;
-using Renlaza.Multitenant.Installation;
 using Renlaza.Multitenant.Server;
 using Renlaza.MultiTenant.Tenants.Repositories;
 using MediatR;

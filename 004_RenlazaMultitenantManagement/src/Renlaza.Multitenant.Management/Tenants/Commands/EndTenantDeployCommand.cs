@@ -1,7 +1,6 @@
 using Renlaza.Common.Business;
 using Renlaza.Common.Entities;
 using Renlaza.Common.Exceptions;
-using Renlaza.Common.Interfaces.Web;
 using Renlaza.MultiTenant.Tenants.Repositories;
 using Renlaza.Multitenant.Interfaces;
 using MediatR;

@@ -26,8 +26,14 @@ namespace Renlaza.Multitenant.Exceptions
         /// </summary>
         ConfigurationNotFound = 1,
 
+        /// <summary>
+        /// Fallo la actualización de la base de datos del tenant
+        /// </summary>
         DbUpgradeFailed = 2,
 
+        /// <summary>
+        /// El tenant no está disponible para desplegarse
+        /// </summary>
         TenantUnavailable = 3
     }
 }

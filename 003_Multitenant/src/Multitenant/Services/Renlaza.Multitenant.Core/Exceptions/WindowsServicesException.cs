@@ -21,6 +21,9 @@ namespace Renlaza.Multitenant.Exceptions
         /// </summary>
         NotFound = 0,
 
+        /// <summary>
+        /// No se encuentra el ejecutable del servicio
+        /// </summary>
         MissingExecutable = 1,
     }
 }

@@ -117,7 +117,44 @@ namespace Renlaza.MultiTenant.Infraestructure.Data.Repositories
                 ExceptionHandler.HandleException(exception);
             }
 
-            return await GetServer(tenantApp.ServerRoleId);
+            return tenantApp == null ? null : await GetServer(tenantApp.ServerRoleId);
+        }
+
+        /// <summary>
+        /// Obtiene el servidor de un rol con la versión instalada en él
+        /// </summary>
+        /// <param name="serverRoleId">Identificador del rol de servidor</param>
+        /// <returns>Servidor del rol</returns>
+        private async Task<Multitenant.Server.Models.ServerRoleModel> GetServer(int serverRoleId)
+        {
+            Multitenant.Server.Models.ServerRoleModel result = null;
+            try
+            {
+                using (var context = this.CreateContext())
+                {
+                    result = await context.ServerRole.Where(role => role.Id == serverRoleId)
+                        .Join(context.Server, role => role.ServerId, server => server.Id, (role, server) => new Multitenant.Server.Models.ServerRoleModel
+                        {
+                            Id = server.Id,
+                            LogicalProcessors = server.LogicalProcessors,
+                            MemTotal = server.MemTotal,
+                            Name = server.Name,
+                            OsArchitecture = server.OsArchitecture,
+                            OsName = server.OsName,
+                            OsServicePack = server.OsServicePack,
+                            PhysicalProcessors = server.PhysicalProcessors,
+                            RoleId = role.Id,
+                            Type = role.Type,
+                            Version = context.SetupApplication.Where(setup => setup.ServerRoleId == role.Id).Select(setup => setup.ApplicationVersion).FirstOrDefault()
+                        })
+                        .FirstOrDefaultAsync();
+                }
+            }
+            catch (Exception exception)
+            {
+                ExceptionHandler.HandleException(exception);
+            }
+            return result;
         }
 
         /// <summary>
@@ -154,33 +191,26 @@ namespace Renlaza.MultiTenant.Infraestructure.Data.Repositories
             {
                 using (var context = this.CreateContext())
                 {
-                    result = await context.TenantApplication.Where(tenantApp => tenantApp.TenantId == id).Select(queryAppServer => new
-                    {
-                        tenantApp = queryAppServer,
-                        server =
-                        context.Server.FirstOrDefault(s => s.Id == context.TenantServer
-                                        .FirstOrDefault(tenantServer => tenantServer.TenantId == queryAppServer.TenantId
-                                                        && tenantServer.ServerRoleId == queryAppServer.ServerRoleId
-                                                        && tenantServer.Status == Status.Active)
-                                        .ServerId
-                                )
-                    }
-                    )
+                    result = await context.TenantApplication.Where(tenantApp => tenantApp.TenantId == id)
+                    .Join(context.ServerRole, tenantApp => tenantApp.ServerRoleId, role => role.Id, (tenantApp, role) => new { tenantApp, role })
+                    .Join(context.Server, query => query.role.ServerId, server => server.Id, (query, server) => new { query.tenantApp, server })
+                    .Join(context.Application, query => query.tenantApp.Application, app => app.Id, (query, app) => new { query.tenantApp, query.server, app })
+                    .OrderBy(query => query.tenantApp.Application).ThenBy(query => query.tenantApp.Id)
                     .Select(query => new TenantWebSiteModel
                     {
                         Application = query.tenantApp.Application,
-                        DeployInfoId = query.tenantApp.DeployInfoId,
-                        ExtendedConfiguration = query.tenantApp.ExtendedConfiguration,
+                        ApplicationName = query.app.Name,
+                        ApplicationVersion = query.tenantApp.Version,
+                        DeployStatus = query.tenantApp.DeployStatus,
+                        ErrorMessage = query.tenantApp.ErrorMessage,
                         Id = query.tenantApp.Id,
-                        LastNotification = query.tenantApp.LastNotification,
-                        NotificationState = query.tenantApp.NotificationState,
-                        Path = query.tenantApp.Path,
+                        PoolName = query.tenantApp.PoolName,
+                        ServerId = query.server.Id,
                         ServerName = query.server.Name,
-                        SessionStatus = query.tenantApp.SessionStatus,
-                        Status = query.tenantApp.Status,
-                        TenantId = query.tenantApp.TenantId,
-                        Version = query.tenantApp.Version,
-                        WebSite = query.tenantApp.Name
+                        ServerRoleId = query.tenantApp.ServerRoleId,
+                        SiteName = query.tenantApp.SiteName,
+                        WebSiteDisplayName = query.tenantApp.DisplayName,
+                        WebSiteName = query.tenantApp.Name
                     }
                     ).ToListAsync();
                 }

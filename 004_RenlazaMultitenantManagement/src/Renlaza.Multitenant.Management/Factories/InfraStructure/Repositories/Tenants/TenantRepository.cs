@@ -6,7 +6,7 @@ using Renlaza.MultiTenant.Tenants;
 using Renlaza.MultiTenant.Tenants.Models;
 using Renlaza.MultiTenant.Tenants.Repositories;
 using MediatR;
-using Microsoft.Practices.Unity;
+using Unity;
 using System.Data.Entity;
 using System.Data.Entity.Infrastructure;
 using System.Linq;

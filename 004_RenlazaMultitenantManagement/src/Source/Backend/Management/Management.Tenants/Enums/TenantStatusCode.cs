@@ -43,6 +43,11 @@ namespace Renlaza.MultiTenant.Tenants
         /// <summary>
         /// con errores
         /// </summary>
-        WithError
+        WithError,
+
+        /// <summary>
+        /// sin base de datos
+        /// </summary>
+        NotExist
     }
 }

@@ -1,0 +1,13 @@
+namespace Renlaza.Common.Interfaces
+{
+    /// <summary>
+    /// Resuelve el cliente (tenant) del contexto actual.
+    /// </summary>
+    public interface ITenantResolver
+    {
+        /// <summary>
+        /// Identificador del cliente.
+        /// </summary>
+        int Resolve();
+    }
+}
