@@ -1,4 +1,3 @@
-using Renlaza.ADBT.Infrastructure.Services;
 using Renlaza.Configuration.Infraestructure;
 using MediatR;
 using System.Diagnostics;
