@@ -97,8 +97,8 @@ INSERT INTO "APPLICATION_WEB_SITE" ("WEAP_NAME", "WEAP_DISPLAY_NAME", "WEAP_APPL
     ('aml', 'AML web console', 1, 1), ('amlapi', 'AML web services', 1, 2), ('afi', 'AFI web console', 2, 1);
 
 INSERT INTO "APPLICATION_WINDOWS_SERVICE" ("WISE_APPL_ID", "WISE_FILE_NAME", "WISE_DISPLAY_NAME", "WISE_NAME", "WISE_PARAMETERS") VALUES
-    (1, 'Renlaza.AML.Service.exe', 'AML processing service', 'AmlService', '-tenant'),
-    (2, 'Renlaza.AFI.Service.exe', 'AFI processing service', 'AfiService', '-tenant');
+    (1, 'Renlaza.AML.Service.exe', '{0} AML processing service', '{0}AmlService', '-tenant {0}'),
+    (2, 'Renlaza.AFI.Service.exe', '{0} AFI processing service', '{0}AfiService', '-tenant {0}');
 
 -- Tenants part
 CREATE TABLE "TENANT" (
@@ -194,3 +194,89 @@ CREATE TABLE "DATABASE_VERSIONS_PACKAGE" (
 -- Catalogue: the common Windows service every tenant with an application gets (application Server)
 INSERT INTO "APPLICATION_WINDOWS_SERVICE" ("WISE_APPL_ID", "WISE_FILE_NAME", "WISE_DISPLAY_NAME", "WISE_NAME", "WISE_PARAMETERS") VALUES
     (4, 'Renlaza.Server.Service.exe', '{0} common services', '{0}CommonService', '-tenant {0}');
+
+-- Identity: users, roles and their permissions, authentication providers, LDAP configurations, schedules
+CREATE TABLE "AUTH_PROVIDER" (
+    "AUPR_ID" serial PRIMARY KEY,
+    "AUPR_NAME" varchar(255),
+    "AUPR_TYPE" integer NOT NULL,
+    "AUPR_SERVER" varchar(500),
+    "AUPR_ENABLED" boolean NOT NULL DEFAULT true,
+    "AUPR_MAX_ATTEMPTS" integer,
+    "AUPR_LDAP_AUTH_TYPE" integer
+);
+
+CREATE TABLE "USER" (
+    "USER_ID" serial PRIMARY KEY,
+    "USER_USERNAME" varchar(255) NOT NULL UNIQUE,
+    "USER_NAME" varchar(255),
+    "USER_EMAIL" varchar(255),
+    "USER_PHONE1" varchar(50),
+    "USER_IS_ACTIVE" boolean NOT NULL DEFAULT true,
+    "USER_IS_BUILTIN" boolean NOT NULL DEFAULT false,
+    "USER_GUID_LDAP" varchar(255),
+    "USER_AUPR_ID" integer REFERENCES "AUTH_PROVIDER" ("AUPR_ID"),
+    "USER_PASSWORD" varchar(255)
+);
+
+CREATE TABLE "ROLE" (
+    "ROLE_ID" serial PRIMARY KEY,
+    "ROLE_NAME" varchar(255) NOT NULL,
+    "ROLE_DESCRIPTION" text,
+    "ROLE_IS_ACTIVE" boolean NOT NULL DEFAULT true,
+    "ROLE_APPL_ID" integer NOT NULL REFERENCES "APPLICATION" ("APPL_ID")
+);
+
+CREATE TABLE "ROLE_ACCESS" (
+    "ROAC_USER_ID" integer NOT NULL REFERENCES "USER" ("USER_ID") ON DELETE CASCADE,
+    "ROAC_ROLE_ID" integer NOT NULL REFERENCES "ROLE" ("ROLE_ID") ON DELETE CASCADE,
+    PRIMARY KEY ("ROAC_USER_ID", "ROAC_ROLE_ID")
+);
+
+CREATE TABLE "PERMISSION" (
+    "PERM_ID" serial PRIMARY KEY,
+    "PERM_ROLE_ID" integer NOT NULL REFERENCES "ROLE" ("ROLE_ID") ON DELETE CASCADE,
+    "PERM_NAME" varchar(255) NOT NULL
+);
+
+CREATE TABLE "SCHEDULE" (
+    "SCHE_ID" serial PRIMARY KEY,
+    "SCHE_NAME" varchar(255),
+    "SCHE_TASK_ID" integer NOT NULL,
+    "SCHE_APPL_ID" integer NOT NULL DEFAULT 0,
+    "SCHE_FRECUENCY" integer NOT NULL,
+    "SCHE_START_DATE" timestamp NOT NULL,
+    "SCHE_END_DATE" timestamp,
+    "SCHE_LAST_EXECUTION" timestamp,
+    "SCHE_MAX_DELAY" integer NOT NULL DEFAULT 0,
+    "SCHE_RECURSE_EVERY" integer NOT NULL DEFAULT 0,
+    "SCHE_DAYS_OF_WEEK" integer NOT NULL DEFAULT 0,
+    "SCHE_MONTHS" integer NOT NULL DEFAULT 0,
+    "SCHE_ORDINAL_DAYS" integer NOT NULL DEFAULT 0,
+    "SCHE_DAYS_OF_MONTH" bigint NOT NULL DEFAULT 0
+);
+
+CREATE TABLE "LDAP_CONFIGURATION" (
+    "LDCO_ID" serial PRIMARY KEY,
+    "LDCO_AUPR_ID" integer NOT NULL REFERENCES "AUTH_PROVIDER" ("AUPR_ID") ON DELETE CASCADE,
+    "LDCO_IS_ACTIVE" boolean NOT NULL DEFAULT true,
+    "LDCO_SCHE_ID" integer REFERENCES "SCHEDULE" ("SCHE_ID"),
+    "LDCO_USER" varchar(500),
+    "LDCO_PASSWORD" text,
+    "LDCO_FILTER_USER" text,
+    "LDCO_FILTER_GROUP" text,
+    "LDCO_PAGE_SIZE" integer NOT NULL DEFAULT 0,
+    "LDCO_GROUP_HIERARCHY" boolean NOT NULL DEFAULT false,
+    "LDCO_FIELDS" text
+);
+
+-- Catalogue: the local authentication provider, the AML roles and what each allows
+INSERT INTO "AUTH_PROVIDER" ("AUPR_NAME", "AUPR_TYPE", "AUPR_ENABLED") VALUES ('Local', 0, true);
+
+INSERT INTO "ROLE" ("ROLE_NAME", "ROLE_DESCRIPTION", "ROLE_APPL_ID") VALUES
+    ('Administrator', 'Configures the platform: users, providers, servers and tenants', 1),
+    ('Operator', 'Deploys and operates tenants', 1);
+
+INSERT INTO "PERMISSION" ("PERM_ROLE_ID", "PERM_NAME") VALUES
+    (1, 'configuration.read'), (1, 'configuration.write'), (1, 'users.manage'),
+    (2, 'configuration.read'), (2, 'tenants.deploy');

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Npgsql;
 using Renlaza.ADBT.Exceptions;
 using Renlaza.Common.Data;
@@ -14,6 +15,13 @@ namespace Renlaza.ADBT.DbDeployment.Factories
         /// Versión en la que está la base de datos; nula si no tiene ninguna instalada.
         /// </summary>
         string GetVersion();
+
+        /// <summary>
+        /// Ejecuta los scripts de una versión en una transacción y registra la versión alcanzada.
+        /// </summary>
+        /// <param name="version">Versión que instalan los scripts</param>
+        /// <param name="scripts">Texto de los scripts, en orden de ejecución</param>
+        void Deploy(string version, IEnumerable<string> scripts);
     }
 
     /// <summary>
@@ -81,6 +89,35 @@ namespace Renlaza.ADBT.DbDeployment.Factories
                     command.Parameters.Clear();
                     command.CommandText = $"SELECT \"VERSION\" FROM \"{schema.Replace("\"", "\"\"")}\".\"{VersionTable}\" ORDER BY \"APPLIED_DATE\" DESC LIMIT 1";
                     return command.ExecuteScalar() as string;
+                }
+            }
+        }
+
+        public void Deploy(string version, IEnumerable<string> scripts)
+        {
+            var schema = "\"" + Schema.Replace("\"", "\"\"") + "\"";
+            using (var connection = new NpgsqlConnection(ConnectionString))
+            {
+                connection.Open();
+                using (var transaction = connection.BeginTransaction())
+                using (var command = connection.CreateCommand())
+                {
+                    command.Transaction = transaction;
+                    command.CommandTimeout = 0;
+                    command.CommandText = $"CREATE SCHEMA IF NOT EXISTS {schema}; SET LOCAL search_path TO {schema}, public; " +
+                        $"CREATE TABLE IF NOT EXISTS {schema}.\"{VersionTable}\" (\"VERSION\" varchar(60) NOT NULL, \"APPLIED_DATE\" timestamp NOT NULL)";
+                    command.ExecuteNonQuery();
+
+                    foreach (var script in scripts)
+                    {
+                        command.CommandText = script;
+                        command.ExecuteNonQuery();
+                    }
+
+                    command.CommandText = $"INSERT INTO {schema}.\"{VersionTable}\" (\"VERSION\", \"APPLIED_DATE\") VALUES (@version, clock_timestamp())";
+                    command.Parameters.AddWithValue("version", version);
+                    command.ExecuteNonQuery();
+                    transaction.Commit();
                 }
             }
         }

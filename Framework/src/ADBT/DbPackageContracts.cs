@@ -87,7 +87,9 @@ namespace Renlaza.ADBT.Exceptions
         PackageManifestNotFound = 2,
         PackageScriptNotFound = 3,
         UpdatePackageDependecyNotFound = 4,
-        ProviderNotSupported = 5
+        ProviderNotSupported = 5,
+        VersionNotFound = 6,
+        DowngradeNotSupported = 7
     }
 
     /// <summary>

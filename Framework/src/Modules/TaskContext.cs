@@ -1,7 +1,8 @@
 using System.Collections.Generic;
+using Renlaza.Common.Modules;
 using Unity;
 
-namespace Renlaza.Common.Modules
+namespace Renlaza.Common.Infraestructure
 {
     /// <summary>
     /// Tarea que ejecuta el <see cref="Worker"/>: cada ejecución tiene su propio contenedor de dependencias.

@@ -5,6 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Renlaza.Common.Entities;
 using Renlaza.Common.Exceptions;
+using Renlaza.Common.Infraestructure;
 
 namespace Renlaza.Common.Modules
 {

@@ -1,6 +1,7 @@
 using Renlaza.Configuration.Identity.AuthProvider.Models;
 using Renlaza.Multitenant.Entities;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Lifetime;
 using System.Net.Http;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
@@ -16,10 +17,10 @@ namespace Renlaza.Configuration.Ws
     /// <summary>
     /// Contiene la configuración para los servicios de wcf del sitio configuration.
     /// </summary>
-    public class WcfConfiguration
+    public class RestConfiguration
     {
         private static readonly object sync = new object();
-        private static volatile WcfConfiguration instance;
+        private static volatile RestConfiguration instance;
         private readonly IUnityContainer Container;
 
         #region Singleton
@@ -27,7 +28,7 @@ namespace Renlaza.Configuration.Ws
         /// <summary>
         /// Oculta el constructor de la clase.
         /// </summary>
-        private WcfConfiguration()
+        private RestConfiguration()
         {
             Container = new UnityContainer();
 
@@ -37,7 +38,7 @@ namespace Renlaza.Configuration.Ws
         /// <summary>
         /// Obtiene una instancia unica del objeto.
         /// </summary>
-        public static WcfConfiguration Instance
+        public static RestConfiguration Instance
         {
             get
             {
@@ -47,7 +48,7 @@ namespace Renlaza.Configuration.Ws
                     {
                         if (instance == null)
                         {
-                            instance = new WcfConfiguration();
+                            instance = new RestConfiguration();
                         }
                     }
                 }

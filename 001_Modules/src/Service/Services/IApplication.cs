@@ -4,7 +4,7 @@ namespace Renlaza.Configuration.Ws
     using Common.SSO.OpenIdClient;
     using Configuration.Entities;
     using Common.Web.Services;
-    using Microsoft.Practices.Unity;
+    using Unity;
     using Multitenant.Server.Queries;
     using System.ServiceModel;
     using System.ServiceModel.Web;

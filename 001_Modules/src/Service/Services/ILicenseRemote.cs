@@ -7,7 +7,7 @@ namespace Renlaza.Configuration.Ws
     using Common.Exceptions;
     using Common.SSO.OpenIdClient;
     using Common.Web.Services;
-    using Microsoft.Practices.Unity;
+    using Unity;
     using System.ServiceModel;
     using System.ServiceModel.Web;
     using System.IO;

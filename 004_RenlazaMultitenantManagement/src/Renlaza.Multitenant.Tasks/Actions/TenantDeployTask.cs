@@ -16,7 +16,7 @@ using Renlaza.MultiTenant.Tenants.Models;
 using Renlaza.MultiTenant.Tenants.Queries;
 using Renlaza.MultiTenant.Tenants.Repositories;
 using MediatR;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

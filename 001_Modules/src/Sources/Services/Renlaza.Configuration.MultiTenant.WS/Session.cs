@@ -20,7 +20,7 @@ namespace Renlaza.Configuration.Ws
         /// </summary>
         public void Logout()
         {
-            Authentication.CloseSession(true);
+            Common.Web.Controller.Authentication.CloseSession(true);
         }
 
         /// <summary>

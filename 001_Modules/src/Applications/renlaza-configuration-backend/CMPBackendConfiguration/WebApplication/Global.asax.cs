@@ -11,7 +11,8 @@ using Renlaza.Common.Web.Services;
 using Renlaza.Configuration.Ws;
 using Renlaza.Common.Exceptions;
 using Renlaza.Common.SSO;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Lifetime;
 using Renlaza.MultiTenant;
 using MediatR;
 

@@ -9,6 +9,10 @@ namespace Renlaza.Multitenant.Exceptions
         public MultitenantDeployException(DeployExceptionCode code) : base(code)
         {
         }
+
+        public MultitenantDeployException(DeployExceptionCode code, System.Exception innerException) : base(code, innerException)
+        {
+        }
     }
 
     /// <summary>

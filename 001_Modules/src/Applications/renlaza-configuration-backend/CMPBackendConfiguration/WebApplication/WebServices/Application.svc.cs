@@ -47,7 +47,7 @@ namespace Renlaza.Configuration.Ws
 
                 var requestVersion = new MultiTenant.Databases.Queries.DatabaseVersionListQuery.Request
                 {
-                    ColumnOrder = nameof(MultiTenant.Databases.Queries.DatabaseVersionListQuery.Response.VersionDto.ReleaseDate),
+                    ColumnOrder = nameof(MultiTenant.Databases.Queries.DatabaseVersionListQuery.ResponseInfo.ReleaseDate),
                     SortDirection = SortDirectionCode.Descending,
                 };
                 var task3 = Mediator.Send(requestVersion);

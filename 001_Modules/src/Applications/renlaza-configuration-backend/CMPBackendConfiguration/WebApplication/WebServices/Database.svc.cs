@@ -86,7 +86,7 @@ namespace Renlaza.Configuration.Ws
             {
                 if (request != null)
                 {
-                    response = await Mediator.Send(request);
+                    response = await Mediator.Send(request) ?? throw new Common.Exceptions.GeneralException("VersionNotFound");
                 }
             }
             catch (Exception ex)
@@ -111,7 +111,7 @@ namespace Renlaza.Configuration.Ws
 
                 if (request != null)
                 {
-                    var mediatorPackageResponse = await Mediator.Send(request);
+                    var mediatorPackageResponse = await Mediator.Send(request) ?? throw new Common.Exceptions.GeneralException("VersionNotFound");
                     response = mediatorPackageResponse.Stream;
 
                     currentContext.OutgoingResponse.Headers.Add("Content-Disposition", new ContentDisposition("attachment")
