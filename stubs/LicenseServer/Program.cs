@@ -72,14 +72,6 @@ namespace Stubs.LicenseServer
             var stop = new ManualResetEventSlim();
             Console.CancelKeyPress += (sender, e) => { e.Cancel = true; stop.Set(); };
             AppDomain.CurrentDomain.ProcessExit += (sender, e) => stop.Set();
-            Task.Run(() =>
-            {
-                while (Console.In.ReadLine() != null)
-                {
-                }
-
-                stop.Set();
-            });
             stop.Wait();
             host.Close();
             return 0;

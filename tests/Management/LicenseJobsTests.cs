@@ -29,7 +29,6 @@ namespace Renlaza.Tests.Management
             Server = Process.Start(new ProcessStartInfo("mono", $"\"{exe}\" {ConfigurationManager.AppSettings["LicenseServiceUrl"]}")
             {
                 UseShellExecute = false,
-                RedirectStandardInput = true,
                 RedirectStandardOutput = true
             });
             Assert.Contains("listening", Server.StandardOutput.ReadLine());
@@ -38,11 +37,8 @@ namespace Renlaza.Tests.Management
 
         public void Dispose()
         {
-            Server.StandardInput.Close();
-            if (!Server.WaitForExit(5000))
-            {
-                Server.Kill();
-            }
+            Server.Kill();
+            Server.WaitForExit();
         }
 
         [Fact]
