@@ -29,16 +29,9 @@ namespace System.Data.Entity
         void InitializeDatabase(TContext context);
     }
 
-    /// <summary>EF6 <c>Database</c>: tables are created by the schema file, so initializers are only recorded.</summary>
-    public class Database
+    /// <summary>EF6 <c>Database</c>: tables are created by the schema file, so no initializer runs.</summary>
+    public static class Database
     {
-        internal Database(DbConnection connection)
-        {
-            Connection = connection;
-        }
-
-        public DbConnection Connection { get; }
-
         public static void SetInitializer<TContext>(IDatabaseInitializer<TContext> strategy) where TContext : DbContext
         {
         }
@@ -90,8 +83,6 @@ namespace System.Data.Entity
         {
             Inner = inner;
         }
-
-        public TEntity Entity => Inner.Entity;
 
         public EntityState State
         {
@@ -152,7 +143,6 @@ namespace System.Data.Entity
                     modelBuilder.Apply(mb);
                 }, contextOwnsConnection);
             });
-            Database = new Database(existingConnection);
             Configuration = new DbContextConfiguration(() => Inner);
             ChangeTracker = new DbChangeTracker(() => Inner);
             foreach (var property in entityTypes.Where(p => p.CanWrite))
@@ -163,8 +153,6 @@ namespace System.Data.Entity
         }
 
         private CoreContext Inner => LazyInner.Value;
-
-        public Database Database { get; }
 
         public DbContextConfiguration Configuration { get; }
 

@@ -113,12 +113,6 @@ namespace System.Data.Entity.ModelConfiguration
             return this;
         }
 
-        public PropertyConfiguration IsOptional()
-        {
-            Actions.Add(b => b.IsRequired(false));
-            return this;
-        }
-
         public PropertyConfiguration HasMaxLength(int? value)
         {
             Actions.Add(b =>

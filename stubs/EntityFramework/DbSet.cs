@@ -101,16 +101,6 @@ namespace System.Data.Entity
             return Task.FromResult(source.Count());
         }
 
-        public static Task<int> CountAsync<TSource>(this IQueryable<TSource> source, Expression<Func<TSource, bool>> predicate)
-        {
-            return Task.FromResult(source.Count(predicate));
-        }
-
-        public static Task<bool> AnyAsync<TSource>(this IQueryable<TSource> source)
-        {
-            return Task.FromResult(source.Any());
-        }
-
         public static Task<bool> AnyAsync<TSource>(this IQueryable<TSource> source, Expression<Func<TSource, bool>> predicate)
         {
             return Task.FromResult(source.Any(predicate));

@@ -37,14 +37,6 @@ namespace Renlaza.Common.Entities
         /// </summary>
         [DataMember(Name = "startIndex")]
         public int StartIndex { get; set; }
-
-        /// <summary>
-        /// Valida los parámetros de la búsqueda.
-        /// </summary>
-        public void Validate()
-        {
-            Util.Validator.Validate(this);
-        }
     }
 
     /// <summary>
