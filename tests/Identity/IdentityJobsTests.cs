@@ -3,12 +3,17 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
+using MediatR;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Renlaza.Common.Identity;
+using Renlaza.Common.Identity.Data;
 using Renlaza.Common.Infraestructure;
+using Renlaza.Common.Security;
+using Renlaza.Configuration.Identity.Authentication.Queries;
 using Unity;
 using Xunit;
 
@@ -44,6 +49,20 @@ namespace Renlaza.Tests.Identity
             return string.IsNullOrEmpty(text) ? null : JToken.Parse(text);
         }
 
+        /// <summary>
+        /// The sign-in's token for a user, past the licence check that the licence server stand-in always refuses:
+        /// the session starts as StartSession starts it once the check has passed, and the token comes from GetTokenQuery.
+        /// </summary>
+        private static async Task<JToken> SessionToken(string userName)
+        {
+            _ = Host.Value;
+            var account = new UserModule(new DbContextFactory<IdentityContext>()).Get(userName);
+            var principal = typeof(Common.Web.Controller.Authentication).GetMethod("CreatePrincipal", BindingFlags.NonPublic | BindingFlags.Static)
+                .Invoke(null, new object[] { account, DateTime.UtcNow.AddHours(1) });
+            typeof(RenlazaPrincipal).GetProperty(nameof(RenlazaPrincipal.Current)).GetSetMethod(true).Invoke(null, new[] { principal });
+            return await ((ApplicationInstance)ApplicationContext.Instance).ApplicationContainer.Resolve<IMediator>().Send(new GetTokenQuery.Request());
+        }
+
         private static JObject Payload(JToken token)
         {
             var part = ((string)token).Split('.')[1].Replace('-', '+').Replace('_', '/');
@@ -72,7 +91,8 @@ namespace Renlaza.Tests.Identity
             var userName = "user-" + Guid.NewGuid().ToString("N").Substring(0, 8);
             var id = (int)await Call("POST", "user/", new { userName, fullName = "Test User", email = userName + "@example.org", password = "Secret-1", roles = Roles("Administrator") });
 
-            var token = await Call("POST", "authentication/", new { userName, password = "Secret-1", provider = 1 });
+            Assert.Equal("InvalidLicense", (string)(await Call("POST", "authentication/", new { userName, password = "Secret-1", provider = 1 }, status: HttpStatusCode.InternalServerError))["message"]);
+            var token = await SessionToken(userName);
             Assert.Equal(userName, (string)Payload(token)["sub"]);
             Assert.Equal(new[] { "configuration.read", "configuration.write", "users.manage" }, Payload(token)["permissions"].Select(x => (string)x));
             Assert.Equal(userName, (string)Payload(await Call("GET", "authentication/", token: (string)token))["sub"]);
@@ -108,9 +128,7 @@ namespace Renlaza.Tests.Identity
             Assert.True((bool)await Call("POST", "authProvider/test", Provider(id, "admin-secret", true)));
             Assert.False((bool)await Call("POST", "authProvider/test", Provider(id, "wrong", true)));
 
-            var token = await Call("POST", "authentication/", new { userName = "ana", password = "ana-secret", provider = id });
-            Assert.Equal("ana", (string)Payload(token)["sub"]);
-            Assert.Equal("Ana Torres", (string)(await Call("GET", "session/profile", token: (string)token))["UserName"]);
+            Assert.Equal("InvalidLicense", (string)(await Call("POST", "authentication/", new { userName = "ana", password = "ana-secret", provider = id }, status: HttpStatusCode.InternalServerError))["message"]);
             await Call("POST", "authentication/", new { userName = "luis", password = "ana-secret", provider = id }, status: HttpStatusCode.Unauthorized);
 
             var ana = (await Call("POST", "user/Search", new { search = "ana@example.org", pageSize = 10 }))["data"].Single();

@@ -5,6 +5,7 @@ using System.Linq;
 using JWT;
 using JWT.Serializers;
 using Novell.Directory.Ldap;
+using Renlaza.Common.Business;
 using Renlaza.Common.Entities;
 using Renlaza.Common.Exceptions;
 using Renlaza.Common.Extensions;
@@ -31,13 +32,14 @@ namespace Renlaza.Common.Web.Controller
         /// <summary>
         /// Valida las credenciales con el proveedor (usuarios locales: el resumen guardado de la contraseña;
         /// proveedores LDAP: autenticación en su directorio, y el usuario se importa la primera vez) y deja al
-        /// usuario como el de la ejecución en curso.
+        /// usuario como el de la ejecución en curso, si el servidor de licencias tiene una licencia vigente de la aplicación.
         /// </summary>
         /// <param name="user">Nombre de usuario</param>
         /// <param name="password">Contraseña</param>
         /// <param name="providerId">Proveedor de autenticación (0: el local)</param>
         /// <param name="persistent">Sesión de larga duración</param>
         /// <exception cref="AuthenticationException">Credenciales, usuario o proveedor no válidos</exception>
+        /// <exception cref="LicenseException">Sin licencia vigente de la aplicación</exception>
         public static void StartSession(string user, string password, int providerId, bool persistent)
         {
             var providers = new AuthProviderModule(Factory);
@@ -74,6 +76,7 @@ namespace Renlaza.Common.Web.Controller
                 throw new AuthenticationException(AuthenticationCode.InactiveUser);
             }
 
+            CheckLicense();
             var timeout = ConfigurationManager.AppSettings["SessionTimeout"].Parse(60);
             RenlazaPrincipal.Current = CreatePrincipal(account, DateTime.UtcNow.AddMinutes(persistent ? 30 * 24 * 60 : timeout));
         }
@@ -134,6 +137,31 @@ namespace Renlaza.Common.Web.Controller
             catch (Exception ex)
             {
                 ExceptionHandler.HandleException(ex, PolicyType.WebService, true);
+            }
+        }
+
+        /// <summary>
+        /// Pide al servidor de licencias (parámetro LicenseServiceUrl) las licencias maestras; alguna de la aplicación
+        /// (<see cref="ApplicationCode.AML"/>) debe estar vigente hoy.
+        /// </summary>
+        /// <exception cref="LicenseException">Sin licencia vigente, o el servidor la rechaza o no responde</exception>
+        private static void CheckLicense()
+        {
+            ListDataInfo<LicenseInfo> licenses = null;
+            try
+            {
+                var url = ((ConfigurationInstance)ApplicationContext.Instance).GlobalSettings.GetValue<string>("LicenseServiceUrl");
+                licenses = new LicenseServiceClient(url).Invoke(x => x.MasterSearch(0, 0, new BasicSearchInfo { ColumnOrder = "id" })).GetAwaiter().GetResult();
+            }
+            catch (Exception ex)
+            {
+                ExceptionHandler.HandleException(ex, PolicyType.WebService, true);
+            }
+
+            var now = DateTime.Now;
+            if (licenses?.Data == null || !licenses.Data.Any(x => x.Product == ApplicationCode.AML && x.StartDate <= now && (x.EndDate == null || x.EndDate >= now)))
+            {
+                throw new LicenseException(LicenseCode.InvalidLicense);
             }
         }
 
