@@ -14,6 +14,7 @@ namespace Renlaza.MultiTenant
     using Renlaza.MultiTenant.Infraestructure;
     using Renlaza.MultiTenant.Infraestructure.Data;
     using Renlaza.MultiTenant.Infraestructure.Data.Repositories;
+    using Renlaza.MultiTenant.Tasks;
     using System.Data.Entity.Infrastructure;
     using Unity;
     using Unity.Extension;
@@ -26,16 +27,6 @@ namespace Renlaza.MultiTenant
     /// </summary>
     public class MultiTenantExtension : UnityContainerExtension
     {
-        /// <summary>
-        /// Identificador de la tarea de despliegue de un cliente
-        /// </summary>
-        public const int DeployTaskId = 101;
-
-        /// <summary>
-        /// Nombre del tipo de la tarea de despliegue de un cliente
-        /// </summary>
-        private const string DeployTaskType = "Renlaza.MultiTenant.Tasks.TenantDeployTask";
-
         protected override void Initialize()
         {
             if (Container.Configure<MultitenantCommonContainerExtension>() == null)
@@ -55,11 +46,7 @@ namespace Renlaza.MultiTenant
                 .RegisterType<ILicenseUriResolver, LicenseUriResolver>(new ContainerControlledLifetimeManager())
                 .RegisterType<ILoggerService, MultitenantLogger>(new ContainerControlledLifetimeManager());
 
-            var deployTask = typeof(MultiTenantExtension).Assembly.GetType(DeployTaskType);
-            if (deployTask != null)
-            {
-                Worker.Register(DeployTaskId, deployTask);
-            }
+            Worker.Register(TenantDeployTask.DEPLOY_TASK_ID, typeof(TenantDeployTask));
         }
     }
 }

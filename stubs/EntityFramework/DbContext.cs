@@ -26,7 +26,6 @@ namespace System.Data.Entity
     /// <summary>EF6 database initializer (this project sets none).</summary>
     public interface IDatabaseInitializer<in TContext> where TContext : DbContext
     {
-        void InitializeDatabase(TContext context);
     }
 
     /// <summary>EF6 <c>Database</c>: tables are created by the schema file, so no initializer runs.</summary>
@@ -86,17 +85,6 @@ namespace System.Data.Entity
 
         public EntityState State
         {
-            get
-            {
-                switch (Inner.State)
-                {
-                    case Core.EntityState.Unchanged: return EntityState.Unchanged;
-                    case Core.EntityState.Added: return EntityState.Added;
-                    case Core.EntityState.Deleted: return EntityState.Deleted;
-                    case Core.EntityState.Modified: return EntityState.Modified;
-                    default: return EntityState.Detached;
-                }
-            }
             set
             {
                 switch (value)
@@ -170,14 +158,7 @@ namespace System.Data.Entity
 
         public virtual int SaveChanges()
         {
-            try
-            {
-                return Inner.SaveChanges();
-            }
-            catch (Core.DbUpdateException ex)
-            {
-                throw new Infrastructure.DbUpdateException(ex.Message, ex);
-            }
+            return Inner.SaveChanges();
         }
 
         public virtual Task<int> SaveChangesAsync()
@@ -252,13 +233,5 @@ namespace System.Data.Entity.Infrastructure
     public interface IDbContextFactory<out TContext> where TContext : DbContext
     {
         TContext Create();
-    }
-
-    /// <summary>EF6 update failure.</summary>
-    public class DbUpdateException : DataException
-    {
-        public DbUpdateException(string message, Exception innerException) : base(message, innerException)
-        {
-        }
     }
 }

@@ -139,14 +139,6 @@ namespace System.Data.Entity.ModelConfiguration
                 {
                     b.ValueGeneratedNever();
                 }
-                else if (databaseGeneratedOption == DatabaseGeneratedOption.Identity)
-                {
-                    b.ValueGeneratedOnAdd();
-                }
-                else if (databaseGeneratedOption == DatabaseGeneratedOption.Computed)
-                {
-                    b.ValueGeneratedOnAddOrUpdate();
-                }
             });
             return this;
         }

@@ -38,31 +38,25 @@ namespace System.ServiceModel.Activation
         public Type ServiceType { get; }
 
         /// <summary>
-        /// Creates the service host through the route's factory. A <see cref="ServiceHostFactory"/> is asked through
-        /// its protected CreateServiceHost(Type, Uri[]) (Mono's public CreateServiceHost(string, Uri[]) throws
-        /// NotImplementedException); any other factory through CreateServiceHost(string, Uri[]).
+        /// Creates the service host through the route's <see cref="ServiceHostFactory"/>, asked through its protected
+        /// CreateServiceHost(Type, Uri[]) (Mono's public CreateServiceHost(string, Uri[]) throws NotImplementedException).
         /// </summary>
         public ServiceHostBase CreateServiceHost(params Uri[] baseAddresses)
         {
-            if (this.ServiceHostFactory is ServiceHostFactory)
+            var create = typeof(ServiceHostFactory).GetMethod(
+                "CreateServiceHost",
+                BindingFlags.Instance | BindingFlags.NonPublic,
+                null,
+                new[] { typeof(Type), typeof(Uri[]) },
+                null);
+            try
             {
-                var create = typeof(ServiceHostFactory).GetMethod(
-                    "CreateServiceHost",
-                    BindingFlags.Instance | BindingFlags.NonPublic,
-                    null,
-                    new[] { typeof(Type), typeof(Uri[]) },
-                    null);
-                try
-                {
-                    return (ServiceHostBase)create.Invoke(this.ServiceHostFactory, new object[] { this.ServiceType, baseAddresses });
-                }
-                catch (TargetInvocationException ex) when (ex.InnerException != null)
-                {
-                    throw ex.InnerException;
-                }
+                return (ServiceHostBase)create.Invoke(this.ServiceHostFactory, new object[] { this.ServiceType, baseAddresses });
             }
-
-            return this.ServiceHostFactory.CreateServiceHost(this.ServiceType.AssemblyQualifiedName, baseAddresses);
+            catch (TargetInvocationException ex) when (ex.InnerException != null)
+            {
+                throw ex.InnerException;
+            }
         }
 
         public override RouteData GetRouteData(HttpContextBase httpContext)

@@ -56,10 +56,6 @@ namespace Stubs.ServiceModel
     /// <summary>HTTP transport (server side) over System.Net.HttpListener that passes every HTTP method.</summary>
     public sealed class WebHttpTransportBindingElement : HttpTransportBindingElement
     {
-        public WebHttpTransportBindingElement()
-        {
-        }
-
         public WebHttpTransportBindingElement(HttpTransportBindingElement settings)
             : base(settings)
         {

@@ -1,5 +1,5 @@
 // Stand-in for WMI (System.Management): answers the plain WQL the agent sends,
-//   SELECT * | Prop[, Prop...] FROM Class [WHERE Prop = 'text' | Prop = number]
+//   SELECT Prop[, Prop...] FROM Class [WHERE Prop = 'text' | Prop = number]
 // for Win32_ComputerSystem (/proc/meminfo, processor count, /proc/cpuinfo), Win32_OperatingSystem
 // (/etc/os-release), Win32_LogicalDisk (the mounted file systems DriveInfo reports) and Win32_Service (the
 // service control manager stand-in, System.ServiceProcess.ServiceManager). Any other query is refused as WMI
@@ -27,8 +27,8 @@ namespace System.Management
     public class ManagementObjectSearcher : IDisposable
     {
         private static readonly Regex Wql = new Regex(
-            @"^\s*SELECT\s+(?<properties>\*|\w+(\s*,\s*\w+)*)\s+FROM\s+(?<class>\w+)" +
-            @"(\s+WHERE\s+(?<property>\w+)\s*=\s*(?<value>'(?:[^'\\]|\\.)*'|""(?:[^""\\]|\\.)*""|[-+]?\d+|TRUE|FALSE))?\s*$",
+            @"^\s*SELECT\s+(?<properties>\w+(\s*,\s*\w+)*)\s+FROM\s+(?<class>\w+)" +
+            @"(\s+WHERE\s+(?<property>\w+)\s*=\s*(?<value>'(?:[^'\\]|\\.)*'|[-+]?\d+))?\s*$",
             RegexOptions.IgnoreCase);
 
         private readonly ObjectQuery query;
@@ -46,9 +46,7 @@ namespace System.Management
 
             var wmiClass = WmiClass.Find(match.Groups["class"].Value) ?? throw new ManagementException("Invalid class");
 
-            var selected = match.Groups["properties"].Value.Trim() == "*"
-                ? wmiClass.Properties
-                : match.Groups["properties"].Value.Split(',').Select(p => p.Trim()).ToArray();
+            var selected = match.Groups["properties"].Value.Split(',').Select(p => p.Trim()).ToArray();
             if (selected.Any(p => !wmiClass.Properties.Contains(p, StringComparer.OrdinalIgnoreCase)))
                 throw new ManagementException("Invalid query");
 
@@ -72,13 +70,11 @@ namespace System.Management
 
         private static bool Matches(object value, string literal)
         {
-            if (literal[0] == '\'' || literal[0] == '"')
+            if (literal[0] == '\'')
             {
                 var text = Regex.Replace(literal.Substring(1, literal.Length - 2), @"\\(.)", "$1");
                 return value != null && string.Equals(Convert.ToString(value, CultureInfo.InvariantCulture), text, StringComparison.OrdinalIgnoreCase);
             }
-            if (value is bool flag)
-                return string.Equals(flag.ToString(), literal, StringComparison.OrdinalIgnoreCase);
             return value != null && !(value is string) && decimal.TryParse(literal, NumberStyles.Integer, CultureInfo.InvariantCulture, out var number)
                 && Convert.ToDecimal(value, CultureInfo.InvariantCulture) == number;
         }
@@ -95,9 +91,8 @@ namespace System.Management
                 new WmiClass("Win32_LogicalDisk", new[] { "Caption", "DriveType", "FreeSpace", "Size" },
                     () => DriveInfo.GetDrives().Where(d => d.IsReady).Select(d => new object[]
                         { d.Name, DriveTypeCode(d.DriveType), (ulong)d.TotalFreeSpace, (ulong)d.TotalSize })),
-                new WmiClass("Win32_Service", new[] { "Name", "DisplayName", "PathName", "ProcessId", "State" },
-                    () => ServiceManager.Services().Select(s => new object[]
-                        { s.Name, s.DisplayName, s.ImagePath, s.ProcessId, ServiceState(s.Status) }))
+                new WmiClass("Win32_Service", new[] { "Name", "ProcessId" },
+                    () => ServiceManager.Services().Select(s => new object[] { s.Name, s.ProcessId }))
             };
 
             private readonly string name;
@@ -159,21 +154,6 @@ namespace System.Management
                     case DriveType.CDRom: return 5;
                     case DriveType.Ram: return 6;
                     default: return 0;
-                }
-            }
-
-            private static string ServiceState(ServiceControllerStatus status)
-            {
-                switch (status)
-                {
-                    case ServiceControllerStatus.Stopped: return "Stopped";
-                    case ServiceControllerStatus.StartPending: return "Start Pending";
-                    case ServiceControllerStatus.StopPending: return "Stop Pending";
-                    case ServiceControllerStatus.Running: return "Running";
-                    case ServiceControllerStatus.ContinuePending: return "Continue Pending";
-                    case ServiceControllerStatus.PausePending: return "Pause Pending";
-                    case ServiceControllerStatus.Paused: return "Paused";
-                    default: return "Unknown";
                 }
             }
         }

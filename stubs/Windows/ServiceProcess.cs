@@ -52,8 +52,6 @@ namespace System.ServiceProcess
 
         public string ServiceName => Record().Name;
 
-        public string DisplayName => Record().DisplayName;
-
         public ServiceControllerStatus Status => Record().Status;
 
         public static ServiceController[] GetServices()
@@ -88,11 +86,6 @@ namespace System.ServiceProcess
         public void Refresh()
         {
             record = null;
-        }
-
-        public void WaitForStatus(ServiceControllerStatus desiredStatus)
-        {
-            WaitForStatus(desiredStatus, TimeSpan.MaxValue);
         }
 
         public void WaitForStatus(ServiceControllerStatus desiredStatus, TimeSpan timeout)

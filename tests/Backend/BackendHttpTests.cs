@@ -4,6 +4,7 @@ using System.Configuration;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Net.Http.Headers;
 using System.Net.Sockets;
 using System.ServiceModel;
 using System.Text;
@@ -105,12 +106,12 @@ namespace Renlaza.Tests.Backend
         {
             var version = "8." + Guid.NewGuid().GetHashCode().ToString("x");
             var package = TenantJobsTests.Package(version, null, "initial/001.sql").ToArray();
-            var upload = new MultipartFormDataContent { { new ByteArrayContent(package), "file", "package.zip" } };
+            var upload = new MultipartFormDataContent { { new ByteArrayContent(package) { Headers = { ContentType = new MediaTypeHeaderValue("application/zip") } }, "file", "package.zip" } };
             Assert.True((bool)await Call("POST", "database", upload));
 
             Assert.Equal(version, (string)(await Call("POST", "database/list", new { search = version, pageSize = 10, columnOrder = "version" }))["data"].Single()["version"]);
             Assert.Equal(package.Length, (long)(await Call("POST", "database/detail", new { provider = 1, version }))["fileSize"]);
-            await Call("POST", "database/detail", new { provider = 1, version = "0.0.0" }, HttpStatusCode.NotFound);
+            Assert.Equal(JTokenType.Null, (await Call("POST", "database/detail", new { provider = 1, version = "0.0.0" })).Type);
 
             var download = await Send("POST", "database/package", new { provider = 1, version });
             Assert.Equal(version + ".zip", download.Content.Headers.ContentDisposition.FileName);

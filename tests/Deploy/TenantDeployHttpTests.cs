@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Net.Http;
+using System.Net.Http.Headers;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -47,7 +48,7 @@ namespace Renlaza.Tests.Deploy
         private static async Task<string> Upload(string dependency, string initial, string incremental = null)
         {
             var version = "6." + Guid.NewGuid().GetHashCode().ToString("x");
-            var file = new ByteArrayContent(TenantDeployTests.Package(version, dependency, initial, incremental).ToArray());
+            var file = new ByteArrayContent(TenantDeployTests.Package(version, dependency, initial, incremental).ToArray()) { Headers = { ContentType = new MediaTypeHeaderValue("application/zip") } };
             Assert.True((bool)await Call("POST", "database", new MultipartFormDataContent { { file, "file", version + ".zip" } }));
             return version;
         }

@@ -3,7 +3,6 @@ namespace Renlaza.Multitenant.WS
     using System.ServiceModel;
     using System.ServiceModel.Channels;
     using Unity;
-    using Unity.Extension;
     using Unity.Lifetime;
 
     /// <summary>

@@ -17,15 +17,7 @@ namespace Renlaza.ADBT.DbPackages.Repositories
         /// </summary>
         Task Add(DbPackageModel model);
 
-        Task<DbPackageModel> Get(DatabaseProviderCode provider, string version);
-
-        Task<bool> HasDependencies(DatabaseProviderCode provider, string version);
-
         Task<List<DbPackageModel>> List(DatabaseProviderCode provider);
-
-        Task<List<DbPackageModel>> List(DatabaseProviderCode provider, DateTime startDate, DateTime endDate);
-
-        Task Remove(DatabaseProviderCode provider, string version);
     }
 
     /// <summary>
@@ -36,8 +28,6 @@ namespace Renlaza.ADBT.DbPackages.Repositories
         Task Add(Stream input, DatabaseProviderCode provider, string version);
 
         Task<DbPackageStreamModel> Get(DatabaseProviderCode provider, string version);
-
-        Task Remove(DatabaseProviderCode provider, string version);
     }
 }
 
@@ -64,12 +54,6 @@ namespace Renlaza.ADBT.Services
     /// </summary>
     public interface ILoggerService
     {
-        void Debug(string message);
-
-        void Error(string message);
-
-        void Error(string message, Exception exception);
-
         void Error(Exception exception);
 
         void Information(string message);

@@ -54,20 +54,6 @@ namespace Renlaza.Common.Data
             }
             return type;
         }
-
-        /// <summary>
-        /// Obtiene el tipo de proveedor por su código.
-        /// </summary>
-        /// <param name="code">Código del proveedor</param>
-        public static DatabaseProviderType Get(DatabaseProviderCode code)
-        {
-            return Get(((int)code).ToString());
-        }
-
-        public override string ToString()
-        {
-            return Name;
-        }
     }
 
     /// <summary>

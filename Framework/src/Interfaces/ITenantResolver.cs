@@ -5,9 +5,5 @@ namespace Renlaza.Common.Interfaces
     /// </summary>
     public interface ITenantResolver
     {
-        /// <summary>
-        /// Identificador del cliente.
-        /// </summary>
-        int Resolve();
     }
 }

@@ -34,14 +34,6 @@ namespace Renlaza.Common.Modules
         }
 
         /// <summary>
-        /// Indica si hay una tarea registrada con el identificador.
-        /// </summary>
-        public static bool IsRegistered(int taskId)
-        {
-            return Tasks.ContainsKey(taskId);
-        }
-
-        /// <summary>
         /// Inicia la tarea registrada con sus parámetros en un hilo aparte y regresa sin esperarla.
         /// </summary>
         /// <param name="task">Tarea y parámetros</param>
@@ -65,7 +57,7 @@ namespace Renlaza.Common.Modules
                 try
                 {
                     var context = (TaskContext)Activator.CreateInstance(taskType);
-                    context.Run(parameters, tenantId);
+                    context.Run(parameters);
                 }
                 catch (Exception ex)
                 {

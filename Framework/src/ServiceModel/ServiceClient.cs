@@ -281,21 +281,13 @@ namespace Renlaza.Common.ServiceModel
                 var call = (IMethodCallMessage)msg;
                 var method = (MethodInfo)call.MethodBase;
 
-                if (method.DeclaringType == typeof(object))
-                {
-                    return new ReturnMessage(method.Invoke(this, call.Args), null, 0, call.LogicalCallContext, call);
-                }
-
                 OperationDescription operation = FindOperation(method);
                 if (operation == null)
                 {
                     return new ReturnMessage(new NotSupportedException(string.Format("El método {0} no es una operación del contrato {1}.", method.Name, typeof(T).Name)), call);
                 }
 
-                Type returnType = method.ReturnType;
-                bool isTask = typeof(Task).IsAssignableFrom(returnType);
-                Type taskResultType = isTask && returnType.IsGenericType ? returnType.GetGenericArguments()[0] : null;
-                Type resultType = isTask ? taskResultType : (returnType == typeof(void) ? null : returnType);
+                Type resultType = method.ReturnType.IsGenericType ? method.ReturnType.GetGenericArguments()[0] : null;
 
                 object result = null;
                 Exception error = null;
@@ -305,21 +297,13 @@ namespace Renlaza.Common.ServiceModel
                 }
                 catch (Exception ex)
                 {
-                    if (!isTask)
-                    {
-                        return new ReturnMessage(ex, call);
-                    }
-
                     error = ex;
                 }
 
-                if (isTask)
-                {
-                    MethodInfo create = typeof(ServiceClient<T>)
-                        .GetMethod(nameof(CreateTask), BindingFlags.NonPublic | BindingFlags.Static)
-                        .MakeGenericMethod(taskResultType ?? typeof(bool));
-                    result = create.Invoke(null, new object[] { result, error });
-                }
+                MethodInfo create = typeof(ServiceClient<T>)
+                    .GetMethod(nameof(CreateTask), BindingFlags.NonPublic | BindingFlags.Static)
+                    .MakeGenericMethod(resultType ?? typeof(bool));
+                result = create.Invoke(null, new object[] { result, error });
 
                 return new ReturnMessage(result, null, 0, call.LogicalCallContext, call);
             }

@@ -32,19 +32,9 @@ namespace Renlaza.Common.SSO.OpenIdClient
     public static class IssuerConfiguration
     {
         /// <summary>
-        /// Nombre del emisor.
-        /// </summary>
-        public static string Issuer => Web.OpenIdClient.IssuerConfiguration?.Issuer;
-
-        /// <summary>
         /// Llave con que se firman los tokens.
         /// </summary>
         public static string IssuerKey => Web.OpenIdClient.IssuerConfiguration?.IssuerKey;
-
-        /// <summary>
-        /// Cabecera HTTP en que llega el token.
-        /// </summary>
-        public static string Header => Web.OpenIdClient.IssuerConfiguration?.Header;
     }
 }
 

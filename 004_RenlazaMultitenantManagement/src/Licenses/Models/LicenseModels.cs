@@ -67,16 +67,6 @@ namespace Renlaza.MultiTenant.Licenses.Models
     [DataContract]
     public class LicenseDistributionModel
     {
-        /// <summary>
-        /// Nombre de la característica de usuarios concurrentes
-        /// </summary>
-        public const string ConcurrencyFeature = "concurrency";
-
-        /// <summary>
-        /// Nombre de la característica de usuarios nombrados
-        /// </summary>
-        public const string NamedFeature = "named";
-
         [DataMember(Name = "parentId")]
         public int ParentId { get; set; }
 

@@ -64,7 +64,6 @@ namespace Renlaza.MultiTenant.Tenants
     {
         [Required]
         [MaxLength(255)]
-        [RegularExpression("^[A-Za-z0-9_]+$")]
         [DataMember(Name = "alias")]
         public string Alias { get; set; }
 
@@ -95,8 +94,6 @@ namespace Renlaza.MultiTenant.Tenants
         /// <param name="tenant">Cliente destino</param>
         public TenantInfo Convert(TenantInfo tenant)
         {
-            DatabaseProviderType.Get(Provider);
-
             tenant.Alias = Alias;
             tenant.Name = Name;
             tenant.ContactName = ContactName;

@@ -297,7 +297,7 @@ namespace Renlaza.Common.Identity
         {
             using (var context = CreateContext())
             {
-                return Loaded(context.AuthProviders.FirstOrDefault(x => x.Id == id));
+                return context.AuthProviders.FirstOrDefault(x => x.Id == id);
             }
         }
 
@@ -305,7 +305,7 @@ namespace Renlaza.Common.Identity
         {
             using (var context = CreateContext())
             {
-                return context.AuthProviders.Where(x => includeDisabled || x.Enabled).OrderBy(x => x.Id).ToList().ConvertAll(Loaded);
+                return context.AuthProviders.Where(x => includeDisabled || x.Enabled).OrderBy(x => x.Id).ToList();
             }
         }
 
@@ -313,20 +313,8 @@ namespace Renlaza.Common.Identity
         {
             using (var context = CreateContext())
             {
-                var result = Search(context.AuthProviders, search?.Expression, search);
-                result.Data.ForEach(x => Loaded(x));
-                return result;
+                return Search(context.AuthProviders, search?.Expression, search);
             }
-        }
-
-        private static AuthProviderInfo Loaded(AuthProviderInfo provider)
-        {
-            if (provider?.Settings != null)
-            {
-                provider.Settings.ServerName = provider.Server;
-            }
-
-            return provider;
         }
     }
 

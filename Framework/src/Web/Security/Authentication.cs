@@ -105,7 +105,7 @@ namespace Renlaza.Common.Web.Controller
         /// Deja como usuario de la petición en curso al del token (firmado con la llave del emisor, vigente, de
         /// una sesión abierta y de un usuario activo); sin token válido la petición queda sin usuario.
         /// </summary>
-        /// <param name="token">Valor de la cabecera <see cref="IssuerConfiguration.Header"/></param>
+        /// <param name="token">Valor de la cabecera <see cref="SSO.IssuerConfiguration.Header"/></param>
         public static void StartRequest(string token)
         {
             RenlazaPrincipal.Current = null;

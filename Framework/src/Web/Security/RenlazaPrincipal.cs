@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
-using System.Security.Principal;
 using System.Threading;
 using Renlaza.Common.Entities;
 
@@ -10,7 +8,7 @@ namespace Renlaza.Common.Security
     /// <summary>
     /// Usuario que inició la sesión o que hace la petición en curso, con sus roles y permisos.
     /// </summary>
-    public class RenlazaPrincipal : IPrincipal
+    public class RenlazaPrincipal
     {
         private static readonly AsyncLocal<RenlazaPrincipal> CurrentPrincipal = new AsyncLocal<RenlazaPrincipal>();
 
@@ -33,8 +31,6 @@ namespace Renlaza.Common.Security
 
         public RenlazaIdentity RenlazaIdentity { get; }
 
-        public IIdentity Identity => RenlazaIdentity;
-
         public List<RoleInfo> Roles { get; }
 
         public List<PermissionInfo> Permissions { get; }
@@ -48,17 +44,12 @@ namespace Renlaza.Common.Security
         /// Token con que llegó la petición; nulo en la que inicia la sesión.
         /// </summary>
         internal string Token { get; set; }
-
-        public bool IsInRole(string role)
-        {
-            return Roles.Any(x => string.Equals(x.Name, role, StringComparison.OrdinalIgnoreCase));
-        }
     }
 
     /// <summary>
     /// Identidad del usuario de la sesión.
     /// </summary>
-    public class RenlazaIdentity : IIdentity
+    public class RenlazaIdentity
     {
         public RenlazaIdentity(string name, string fullName)
         {
@@ -80,9 +71,5 @@ namespace Renlaza.Common.Security
         /// Nombre completo.
         /// </summary>
         public string FullName { get; }
-
-        public string AuthenticationType => "Renlaza";
-
-        public bool IsAuthenticated => true;
     }
 }

@@ -82,7 +82,7 @@ namespace Renlaza.Configuration.Ws
                         fileData.FileName = fileData.FileName.Trim('"');
                         fileData.InputStream = await httpContent.ReadAsStreamAsync();
                         fileData.ContentLength = fileData.InputStream.Length;
-                        fileData.ContentType = httpContent.Headers.ContentType?.MediaType;
+                        fileData.ContentType = httpContent.Headers.ContentType.MediaType;
                         if (!request.Files.ContainsKey(fileData.FileName))
                         {
                             request.Files.Add(fileData.FileName, fileData);

@@ -15,7 +15,7 @@ namespace Renlaza.Configuration.Infraestructure
         /// </summary>
         public static List<WindowsServiceInfo> List(string filter)
         {
-            var query = "SELECT Name, DisplayName, PathName, ProcessId, State FROM Win32_Service";
+            var query = "SELECT ProcessId FROM Win32_Service";
 
             if (!string.IsNullOrWhiteSpace(filter))
                 query += " WHERE " + filter;
@@ -26,11 +26,7 @@ namespace Renlaza.Configuration.Infraestructure
                 {
                     return queryCollection.OfType<ManagementObject>().Select(queryObj => new WindowsServiceInfo
                     {
-                        Name = queryObj.Property<string>("Name"),
-                        DisplayName = queryObj.Property<string>("DisplayName"),
-                        PathName = queryObj.Property<string>("PathName"),
-                        ProcessId = (int)queryObj.Property<uint>("ProcessId"),
-                        State = queryObj.Property<string>("State")
+                        ProcessId = (int)queryObj.Property<uint>("ProcessId")
                     }).ToList();
                 }
             }

@@ -86,7 +86,7 @@ namespace Renlaza.Configuration.Ws
             {
                 if (request != null)
                 {
-                    response = await Mediator.Send(request) ?? throw new Common.Exceptions.GeneralException("VersionNotFound");
+                    response = await Mediator.Send(request);
                 }
             }
             catch (Exception ex)
@@ -111,7 +111,7 @@ namespace Renlaza.Configuration.Ws
 
                 if (request != null)
                 {
-                    var mediatorPackageResponse = await Mediator.Send(request) ?? throw new Common.Exceptions.GeneralException("VersionNotFound");
+                    var mediatorPackageResponse = await Mediator.Send(request);
                     response = mediatorPackageResponse.Stream;
 
                     currentContext.OutgoingResponse.Headers.Add("Content-Disposition", new ContentDisposition("attachment")
