@@ -80,9 +80,9 @@ namespace Renlaza.Tests.Identity
             defaultProvider = true,
             passwordAttempts = 3,
             connection = new { authType = 1, server = Ldap, user = "cn=admin,dc=example,dc=org", password },
-            userSettings = new { filter = "(objectClass=inetOrgPerson)", mappings = new { userName = "uid", name = "cn", email = "mail", ldapId = "entryUUID" } },
+            userSettings = new { filter = "(objectClass=inetOrgPerson)", mappings = new { userName = "uid", name = "cn", email = "mail", ldapId = "entryUUID", department = "departmentNumber", officePhoneNumber = "telephoneNumber", officePhoneNumber2 = "otherPhone" } },
             groupSettings = new { filter = "(objectClass=groupOfNames)", mappings = new { groupName = "cn" } },
-            scheduler = schedule ? new { frecuencyType = 3, recurseEvery = 1, startDate = 1700000000000L, cardinalDays = 6, daysOfWeek = 0, monthsOfYear = 0, ordinalDays = 0 } : null
+            scheduler = schedule ? new { frecuencyType = 3, recurseEvery = 1, startDate = 1700000000000L, cardinalDays = 7, daysOfWeek = 0, monthsOfYear = 0, ordinalDays = 0 } : null
         };
 
         [Fact]
@@ -122,8 +122,9 @@ namespace Renlaza.Tests.Identity
             Assert.Equal(id, (int)settings["id"]);
             Assert.Equal(Ldap, (string)settings["connection"]["server"]);
             Assert.Equal("uid", (string)settings["userSettings"]["mappings"]["userName"]);
+            Assert.Equal(new[] { "departmentNumber", "telephoneNumber", "otherPhone" }, new[] { "department", "officePhoneNumber", "officePhoneNumber2" }.Select(x => (string)settings["userSettings"]["mappings"][x]));
             Assert.Equal(3, (int)settings["scheduler"]["frecuencyType"]);
-            Assert.Equal(6, (int)settings["scheduler"]["cardinalDays"]);
+            Assert.Equal(7, (int)settings["scheduler"]["cardinalDays"]);
 
             Assert.True((bool)await Call("POST", "authProvider/test", Provider(id, "admin-secret", true)));
             Assert.False((bool)await Call("POST", "authProvider/test", Provider(id, "wrong", true)));
@@ -147,6 +148,14 @@ namespace Renlaza.Tests.Identity
             settings = await Call("GET", "authProvider/");
             Assert.Equal(JTokenType.Null, settings["scheduler"].Type);
             Assert.True((bool)await Call("POST", "authProvider/test", Provider(id, null, false)));
+
+            var disabled = JObject.FromObject(Provider(id, null, false));
+            disabled["enabled"] = false;
+            disabled["defaultProvider"] = false;
+            saved = await Call("POST", "authProvider/", disabled);
+            Assert.False((bool)saved["enabled"]);
+            Assert.False((bool)saved["defaultProvider"]);
+            Assert.False((bool)(await Call("GET", "authProvider/"))["enabled"]);
         }
     }
 }

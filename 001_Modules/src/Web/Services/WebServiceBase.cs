@@ -36,7 +36,7 @@ namespace Renlaza.Common.Web.Services
             ExceptionHandler.HandleException(exception, PolicyType.WebService, true);
 
             var code = exception is FaultException fault
-                ? fault.Code?.Name
+                ? fault.Code?.SubCode?.Name ?? fault.Code?.Name
                 : exception.GetType().GetProperty("Code")?.GetValue(exception)?.ToString();
             var status = exception is ArgumentException || exception is ValidationException
                 ? HttpStatusCode.BadRequest

@@ -72,7 +72,7 @@ namespace Renlaza.MultiTenant.Entities
                 {
                     var b = i != 0 ? i : 32;
 
-                    if (schedule.Days[i])
+                    if (schedule.Days[b])
                     {
                         schedulerModel.Days |= 1 << b;
                     }

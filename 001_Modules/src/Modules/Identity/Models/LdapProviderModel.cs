@@ -55,7 +55,7 @@ namespace Renlaza.Configuration.Identity.AuthProvider.Models
             Type = provider.AuthType.ToString();
             Enabled = provider.Enabled;
             PasswordAttempts = provider.MaxInvalidPasswordAttempt;
-            IsDefaultProvider = true;
+            IsDefaultProvider = defaultProvider;
 
             Connection = config == null ? new LdapConnectionModel() :
                          new LdapConnectionModel()
@@ -147,7 +147,7 @@ namespace Renlaza.Configuration.Identity.AuthProvider.Models
                         ? Connection.Server
                         : null,
 
-                Enabled = true,
+                Enabled = Enabled,
                 MaxInvalidPasswordAttempt = PasswordAttempts
             };
 

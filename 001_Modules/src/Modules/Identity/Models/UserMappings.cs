@@ -78,8 +78,8 @@ namespace Renlaza.Configuration.Identity.AuthProvider.Models
                 MobileNumber = config.GetFieldMapping(LdapFieldType.MobilePhone),
                 Name = config.GetFieldMapping(LdapFieldType.Name),
                 OfficeLocation = config.GetFieldMapping(LdapFieldType.Office),
-                OfficePhoneNumber = config.GetFieldMapping(LdapFieldType.OtherPhone),
-                OfficePhoneNumber2 = config.GetFieldMapping(LdapFieldType.OfficePhone),
+                OfficePhoneNumber = config.GetFieldMapping(LdapFieldType.OfficePhone),
+                OfficePhoneNumber2 = config.GetFieldMapping(LdapFieldType.OtherPhone),
                 PhoneNumber = config.GetFieldMapping(LdapFieldType.HomePhone),
                 Role = config.GetFieldMapping(LdapFieldType.Role),
                 UserName = config.GetFieldMapping(LdapFieldType.UserName),
@@ -123,7 +123,7 @@ namespace Renlaza.Configuration.Identity.AuthProvider.Models
                 new LdapFieldInfo
                 {
                     RenlazaFieldName = LdapFieldType.Department,
-                    LdapFieldName = OfficePhoneNumber
+                    LdapFieldName = Department
                 },
                 new LdapFieldInfo
                 {
