@@ -89,13 +89,15 @@ namespace Renlaza.Tests.Backend
             await container.Resolve<IMediator>().Send(new SetWebRoleCommand.Request { ServerId = server.Id, WebSites = new List<SetWebRoleCommand.SiteRequestInfo> { new SetWebRoleCommand.SiteRequestInfo { SiteName = "Default Web Site", DefaultPoolName = "DefaultPool", IsDefault = true } } });
             var version = "7." + server.Id;
 
-            Assert.True((bool)await Call("PATCH", $"server/{server.Id}/roles", new { web = new[] { new { application = 1, path = "/srv/aml", version } }, windows = new object[0] }));
+            Assert.True((bool)await Call("PATCH", $"server/{server.Id}/roles", new { web = new[] { new { application = 1, path = "/srv/aml", version } } }));
 
             var roles = await Call("GET", $"server/{server.Id}/roles");
             Assert.True((bool)roles["webRole"]);
             Assert.Equal(version, (string)roles["webConsoles"].Single()["version"]);
             Assert.Equal(server.Name, (string)(await Call("GET", "application/AML/" + version)).Single()["serverName"]);
             Assert.NotNull((await Call("GET", "application"))["databaseVersions"]["data"]);
+            Assert.True((bool)await Call("PATCH", $"server/{server.Id}/roles", new { windows = new object[0] }));
+            Assert.Empty((await Call("GET", $"server/{server.Id}/roles"))["webConsoles"]);
 
             await Call("GET", "server/999999/roles", status: HttpStatusCode.NotFound);
             await Call("GET", "application/Nothing/1.0", status: HttpStatusCode.BadRequest);

@@ -31,8 +31,8 @@ namespace Renlaza.Multitenant.Server.Commands
                 {
                     if(message != null)
                     {
-                        var windowsServices = message.Windows;
-                        var webConsoles = message.Web;
+                        var windowsServices = message.Windows ?? new List<RequestInfo>();
+                        var webConsoles = message.Web ?? new List<RequestInfo>();
 
                         await SetWindowsServices(message.ServerId, windowsServices);
                         await SetWebApplications(message.ServerId, webConsoles);

@@ -24,7 +24,7 @@ namespace Renlaza.Common.Data.Mapper
             Property(x => x.ServerId).HasColumnName("sedd_server_id".ToUpper());
             Property(x => x.Name).HasColumnName("sedd_name".ToUpper());
             Property(x => x.Total).HasColumnName("sedd_total".ToUpper());
-            Property(x => x.Free).HasColumnName("seed_free".ToUpper());
+            Property(x => x.Free).HasColumnName("sedd_free".ToUpper());
         }
     }
 }
