@@ -61,7 +61,7 @@ namespace Renlaza.Tests.Deploy
             Assert.True((bool)await Call("PATCH", $"server/{server}/roles", new
             {
                 web = new[] { new { application = 1, path = "/srv/aml", version = "1.0" } },
-                windows = new[] { new { application = 3, path = Agent.Folder, version = "2.0" } }
+                windows = new[] { new { application = 3, path = Agent.Folder, version = "2.0" }, new { application = 3, path = Agent.Folder, version = "2.1" } }
             }));
             var webRole = (int)(await Call("GET", "application/AML/1.0")).Single(x => (int)x["serverId"] == server)["roleId"];
             var serviceRole = (int)(await Call("GET", "application/2.0")).Single(x => (int)x["serverId"] == server)["roleId"];
@@ -96,6 +96,9 @@ namespace Renlaza.Tests.Deploy
 
             Assert.True((bool)await Call("PATCH", $"tenant/{id}/services", new { serviceName = alias + "AmlService", targetStatus = 1 }));
             Assert.Equal(1, (int)(await Call("GET", $"tenant/{id}/services")).Single(x => (string)x["name"] == alias + "AmlService")["status"]);
+
+            Assert.True((bool)await Call("PATCH", $"tenant/{id}/applications", new { applications = new object[0], serviceRoleId = serviceRole, serviceVersion = "2.1" }));
+            Assert.Equal("2.1", (string)(await Call("GET", $"tenant/{id}/configuration"))["applications"].Single(x => (string)x["code"] == "Server")["version"]);
         }
     }
 }

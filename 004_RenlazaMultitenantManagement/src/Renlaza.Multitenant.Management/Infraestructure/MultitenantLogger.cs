@@ -17,6 +17,7 @@ namespace Renlaza.MultiTenant.Infraestructure
 
         public void Error(string message, Exception exception)
         {
+            Renlaza.Common.Util.Logger.Instance.Error(message);
             Renlaza.Common.Util.Logger.Instance.HandleException(exception, Renlaza.Common.Exceptions.ExceptionHandler.PolicyName.Business, true);
         }
 

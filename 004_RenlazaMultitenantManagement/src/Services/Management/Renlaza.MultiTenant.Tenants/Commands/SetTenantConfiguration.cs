@@ -147,7 +147,7 @@ namespace Renlaza.MultiTenant.Tenants.Commands
                 {
                     foreach (var service in otherServices)
                     {
-                        var serviceModel = await SetupApplicationQueryRepository.GetService(service.Id, message.ServiceRoleId, message.ServiceVersion);
+                        var serviceModel = await SetupApplicationQueryRepository.GetService(service.ServiceId, message.ServiceRoleId, message.ServiceVersion);
                         if (serviceModel != null)
                         {
                             service.DeployStatus = DeployResourceStatus.Install;
