@@ -15,6 +15,11 @@ namespace Renlaza.Common.Infraestructure
         protected IUnityContainer Container { get; private set; }
 
         /// <summary>
+        /// Identificador del cliente (tenant) con que se ejecuta la tarea; 0 para la plataforma.
+        /// </summary>
+        protected int TenantId { get; private set; }
+
+        /// <summary>
         /// Prepara la tarea (registro de dependencias).
         /// </summary>
         protected abstract void Initialize();
@@ -29,11 +34,13 @@ namespace Renlaza.Common.Infraestructure
         /// Ejecuta la tarea en un contenedor nuevo.
         /// </summary>
         /// <param name="parameters">Parámetros de la ejecución</param>
-        internal void Run(Dictionary<string, string> parameters)
+        /// <param name="tenantId">Identificador del cliente</param>
+        internal void Run(Dictionary<string, string> parameters, int tenantId)
         {
             using (var container = new UnityContainer())
             {
                 Container = container;
+                TenantId = tenantId;
                 Initialize();
                 RunTask(parameters ?? new Dictionary<string, string>());
             }

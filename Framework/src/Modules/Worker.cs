@@ -57,7 +57,7 @@ namespace Renlaza.Common.Modules
                 try
                 {
                     var context = (TaskContext)Activator.CreateInstance(taskType);
-                    context.Run(parameters);
+                    context.Run(parameters, tenantId);
                 }
                 catch (Exception ex)
                 {

@@ -74,7 +74,7 @@ namespace Renlaza.Common.Util
         private static Aes CreateAes()
         {
             var aes = Aes.Create();
-            var key = ConfigurationManager.AppSettings["EncryptionKey"] ?? "Renlaza";
+            var key = ConfigurationManager.AppSettings["EncryptionKey"];
             using (var derive = new Rfc2898DeriveBytes(key, Salt, 1000))
             {
                 aes.Key = derive.GetBytes(32);

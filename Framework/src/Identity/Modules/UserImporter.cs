@@ -23,7 +23,7 @@ namespace Renlaza.Common.Identity
                     return true;
                 }
             }
-            catch (Exception ex) when (ex is LdapException || ex is ArgumentException)
+            catch (Exception ex) when (ex is LdapException || ex is ArgumentException || ex is UriFormatException)
             {
                 ExceptionHandler.HandleException(ex, PolicyType.Business, true);
                 return false;
