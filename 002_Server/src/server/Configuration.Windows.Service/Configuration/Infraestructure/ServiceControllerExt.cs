@@ -74,6 +74,11 @@ namespace Renlaza.Configuration.Infraestructure
                     service.Continue();
                     break;
 
+                case ServiceControllerStatus.PausePending:
+                    service.WaitForStatus(ServiceControllerStatus.Paused, Timeout);
+                    service.Continue();
+                    break;
+
                 case ServiceControllerStatus.StopPending:
                     service.WaitForStatus(ServiceControllerStatus.Stopped, Timeout);
                     service.Start();

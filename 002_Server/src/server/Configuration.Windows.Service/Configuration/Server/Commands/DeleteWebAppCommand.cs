@@ -37,7 +37,7 @@ namespace Renlaza.Configuration.Server.Commands
                         if (app != null)
                             webSite.Applications.Remove(app);
 
-                        var apps = webSite.Applications.Where(ap => ap.Path.ToLower().Contains(tenantPath.ToLower()));
+                        var apps = webSite.Applications.Where(ap => ap.Path.StartsWith(tenantPath + "/", StringComparison.InvariantCultureIgnoreCase));
                         if (!apps.ToList().Any())
                         {
                             var appRoot = webSite.Applications["/"];

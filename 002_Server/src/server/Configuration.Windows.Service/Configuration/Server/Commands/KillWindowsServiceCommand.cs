@@ -29,6 +29,7 @@ namespace Renlaza.Configuration.Server.Commands
                         if (process != null)
                         {
                             process.Kill();
+                            process.Dispose();
                         }
                     }
 
