@@ -1,5 +1,6 @@
 namespace Renlaza.Multitenant.WS
 {
+    using Renlaza.Multitenant.Entities;
     using System.ServiceModel;
     using System.ServiceModel.Channels;
     using Unity;
@@ -79,7 +80,7 @@ namespace Renlaza.Multitenant.WS
         {
             this.Container.RegisterInstance<Binding>(BindingType.Http.ToString(), new BasicHttpBinding()
             {
-                Namespace = "http://Renlaza.Common.Multitenant.Services"
+                Namespace = Namespaces.WebServices
             }, new ContainerControlledLifetimeManager());
             this.Container.RegisterInstance<Binding>(BindingType.Https.ToString(), new BasicHttpsBinding(BasicHttpsSecurityMode.Transport), new ContainerControlledLifetimeManager());
         }

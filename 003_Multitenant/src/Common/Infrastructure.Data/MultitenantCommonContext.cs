@@ -1,5 +1,3 @@
-using Renlaza.Common.Data.Mapper;
-
 namespace Renlaza.Multitenant.Infrastructure.Data
 {
     using Renlaza.Common.Data.Mapper;

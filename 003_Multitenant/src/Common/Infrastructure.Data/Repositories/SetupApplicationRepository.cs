@@ -1,8 +1,4 @@
 using System.Data.Entity.Infrastructure;
-using System.Linq;
-using System.Threading.Tasks;
-using System.Collections.Generic;
-using System.Data.Entity;
 
 namespace Renlaza.MultiTenant.Infraestructure.Data.Repositories
 {

@@ -36,34 +36,8 @@ namespace Renlaza.Multitenant.Infrastructure.Data.Mapper
                 .HasMaxLength(50)
                 .IsRequired();
 
-            HasKey(t => t.Id);
-
-            Property(t => t.FileName)
-                .HasMaxLength(50)
-                .IsRequired();
-            //Condiciones de la propiedad DisplayName
-            Property(t => t.DisplayName)
-                 .HasMaxLength(50)
-                .IsRequired();
-
-            //Condiciones de la propiedad Name
-            Property(t => t.Name)
-                .HasMaxLength(50)
-                .IsRequired();
-
-            //Condiciones de la propiedad Parameters
-            Property(t => t.Parameters)
-                .HasMaxLength(50)
-                .IsRequired();
-
             // Definición de tabla
             ToTable("APPLICATION_WINDOWS_SERVICE", schema);
-            Property(x => x.Id).HasColumnName("wise_id".ToUpper());
-            Property(x => x.Application).HasColumnName("wise_appl_id".ToUpper());
-            Property(x => x.FileName).HasColumnName("wise_file_name".ToUpper());
-            Property(x => x.DisplayName).HasColumnName("wise_display_name".ToUpper());
-            Property(x => x.Name).HasColumnName("wise_name".ToUpper());
-            Property(x => x.Parameters).HasColumnName("wise_parameters".ToUpper());
             Property(x => x.Id).HasColumnName("wise_id".ToUpper());
             Property(x => x.Application).HasColumnName("wise_appl_id".ToUpper());
             Property(x => x.FileName).HasColumnName("wise_file_name".ToUpper());

@@ -33,7 +33,7 @@ namespace Renlaza.MultiTenant.Infraestructure.Data.Repositories
             {
                 using (var context = CreateContext())
                 {
-                    role = await context.ServerRole.SingleOrDefaultAsync(x => x.ServerId == serverId && (int)x.Type == (int)type);
+                    role = await context.ServerRole.SingleOrDefaultAsync(x => x.ServerId == serverId && x.Type == type);
                 }
             }
             catch (Exception e)

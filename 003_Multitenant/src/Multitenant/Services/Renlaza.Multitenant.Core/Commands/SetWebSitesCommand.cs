@@ -37,7 +37,7 @@ namespace Renlaza.Multitenant.Server.Commands
             {
                 var currentAppPools = await AppPoolRepository.ListByServerRole(message.ServerRoleId);
 
-                var addWebSites = message.AppPools.Where(appPool => !currentAppPools.Any(x => x.Name == appPool)).
+                var addAppPools = message.AppPools.Where(appPool => !currentAppPools.Any(x => x.Name == appPool)).
                     Select(x => new AppPoolInfo()
                     {
                         Name = x,
@@ -46,14 +46,14 @@ namespace Renlaza.Multitenant.Server.Commands
                     }).
                     ToList();
 
-                await AppPoolRepository.Create(addWebSites);
+                await AppPoolRepository.Create(addAppPools);
             }
 
             private async Task Delete(Request message)
             {
-                var currentWebSites = await AppPoolRepository.ListByServerRole(message.ServerRoleId);
+                var currentAppPools = await AppPoolRepository.ListByServerRole(message.ServerRoleId);
 
-                var removeAppPools = currentWebSites.Where(current => !message.AppPools.Any(x => x == current.Name)).
+                var removeAppPools = currentAppPools.Where(current => !message.AppPools.Any(x => x == current.Name)).
                     ToList();
 
                 await AppPoolRepository.Delete(removeAppPools);

@@ -39,7 +39,7 @@ namespace Renlaza.MultiTenant.Infraestructure.Data.Repositories
 
                     applicationsResult = (await context.Application
                         .SelectMany(
-                            a => sub.Where(sa => (int)sa.Application == (int)a.Id),
+                            a => sub.Where(sa => sa.Application == a.Id),
                             (a, sa) => new { a, sa })
                         .ToListAsync())
                         .GroupBy(
@@ -182,7 +182,7 @@ namespace Renlaza.MultiTenant.Infraestructure.Data.Repositories
         public async Task<List<WebSiteModel>> GetWebSites(
             ApplicationCode application, int serverRoleId, string version = null)
         {
-            List<WebSiteModel> serversResult = null;
+            List<WebSiteModel> webSites = null;
 
             try
             {
@@ -198,7 +198,7 @@ namespace Renlaza.MultiTenant.Infraestructure.Data.Repositories
                         .OrderByDescending(ws => ws.IsDefault)
                         .FirstOrDefaultAsync();
 
-                    serversResult = await context.ApplicationWebSite
+                    webSites = await context.ApplicationWebSite
                         .Where(aws => aws.Application == application)
                         .SelectMany(aws => setups, (aws, x) => new WebSiteModel()
                         {
@@ -215,7 +215,7 @@ namespace Renlaza.MultiTenant.Infraestructure.Data.Repositories
                         .OrderBy(ws => ws.Order)
                         .ToListAsync();
 
-                    serversResult.ForEach(ws =>
+                    webSites.ForEach(ws =>
                     {
                         ws.SiteName = site?.Name;
                         ws.PoolName = site?.DefaultPoolName;
@@ -227,7 +227,7 @@ namespace Renlaza.MultiTenant.Infraestructure.Data.Repositories
                 ExceptionHandler.HandleException(ex);
             }
 
-            return serversResult;
+            return webSites;
         }
 
         public async Task<List<ServerRoleModel>> GetWindowsServers(string version = null)
@@ -244,7 +244,7 @@ namespace Renlaza.MultiTenant.Infraestructure.Data.Repositories
                             (sta, sr) => new { sta, sr })
                         .Where(x => x.sta.Application == ApplicationCode.Control
                             && (string.IsNullOrEmpty(version) || x.sta.ApplicationVersion == version)
-                            && (int)x.sr.Type == 2)
+                            && x.sr.Type == ServerType.WindowsServer)
                         .Select(x => new
                         {
                             RoleId = x.sr.Id,
@@ -298,7 +298,7 @@ namespace Renlaza.MultiTenant.Infraestructure.Data.Repositories
                             sta => context.ServerRole.Where(x => x.Id == sta.ServerRoleId),
                             (sta, sr) => new { sta, sr })
                         .Where(x => x.sta.Application == ApplicationCode.Control
-                            && (int)x.sr.Type == 2)
+                            && x.sr.Type == ServerType.WindowsServer)
                         .Select(x => x.sta.ApplicationVersion)
                         .Distinct()
                         .ToListAsync();
