@@ -128,7 +128,7 @@ namespace Renlaza.Configuration.Ws
                 TransferMode = TransferMode.Streamed,
                 ManualAddressing = false,
                 MaxBufferSize = 65535,
-                MaxReceivedMessageSize = 2147483647
+                MaxReceivedMessageSize = int.MaxValue
             };
 
             // Binding para tipo Mtom

@@ -55,18 +55,18 @@ namespace Renlaza.Configuration.Identity.Authentication.Queries
                 Response response = new Response();
                 try
                 {
-                    Task<System.Collections.Generic.List<Common.Entities.AuthProviderInfo>> task1 = Task.Run(() =>
+                    Task<System.Collections.Generic.List<Common.Entities.AuthProviderInfo>> providersTask = Task.Run(() =>
                     {
                         return this.ProviderModule.Get(false);
                     });
-                    Task<int?> task2 = Task.Run(() =>
+                    Task<int?> defaultProviderTask = Task.Run(() =>
                     {
                         return this.SettingModule.GetValue<int?>("DefaultAuthProvider");
                     });
-                    Task.WaitAll(task1, task2);
+                    Task.WaitAll(providersTask, defaultProviderTask);
 
-                    var providers = task1.Result;
-                    var defaultProvider = task2.Result;
+                    var providers = providersTask.Result;
+                    var defaultProvider = defaultProviderTask.Result;
 
                     response.AddRange(providers.Select(x => new ResponseInfo { Id = x.Id, Name = x.Name }).ToList());
                     if (defaultProvider != null)

@@ -23,8 +23,6 @@ namespace Renlaza.Configuration.Identity.Authentication.Commands
             /// <returns>Información de la respuesta</returns>
             public async Task<bool> Handle(Request message)
             {
-                bool result = true;
-
                 try
                 {
                     // Se ejecuta el cierre
@@ -35,7 +33,7 @@ namespace Renlaza.Configuration.Identity.Authentication.Commands
                     Common.Exceptions.CommandExceptionHandler.Handle(message, ex);
                 }
 
-                return result;
+                return true;
             }
         }
 

@@ -67,7 +67,7 @@ namespace Renlaza.Configuration.Identity.AuthProvider.Models
 
             Connection.AuthType = provider.Settings == null
                                 ? 0
-                                : (AuthType)provider.Settings.AuthType;
+                                : provider.Settings.AuthType;
 
             UserSettings = config == null ? new LdapUserMappingModel() :
                            new LdapUserMappingModel()
@@ -131,7 +131,7 @@ namespace Renlaza.Configuration.Identity.AuthProvider.Models
         {
             AuthenticationType authType = Type.Parse<AuthenticationType>(AuthenticationType.Standard);
 
-            AuthProviderInfo result = new AuthProviderInfo
+            return new AuthProviderInfo
             {
                 Id = Id ?? 0,
                 AuthType = authType,
@@ -150,8 +150,6 @@ namespace Renlaza.Configuration.Identity.AuthProvider.Models
                 Enabled = Enabled,
                 MaxInvalidPasswordAttempt = PasswordAttempts
             };
-
-            return result;
         }
     }
 }

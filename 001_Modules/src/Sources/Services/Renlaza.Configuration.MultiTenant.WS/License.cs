@@ -227,13 +227,13 @@ namespace Renlaza.Configuration.Ws
             var result = false;
             try
             {
-                var file = await MultipartRequest.Parse(stream, WebOperationContext.Current.IncomingRequest.ContentType);
+                var multipart = await MultipartRequest.Parse(stream, WebOperationContext.Current.IncomingRequest.ContentType);
 
-                if (file.Files.Any())
+                if (multipart.Files.Any())
                 {
                     using (var ms = new MemoryStream())
                     {
-                        await file.Files.FirstOrDefault().Value.InputStream.CopyToAsync(ms);
+                        await multipart.Files.FirstOrDefault().Value.InputStream.CopyToAsync(ms);
                         await this.Mediator.Send(new RegisterLicenseCommand.Request
                         {
                             Data = ms.ToArray()

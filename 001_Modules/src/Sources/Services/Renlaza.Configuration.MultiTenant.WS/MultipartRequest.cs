@@ -75,8 +75,8 @@ namespace Renlaza.Configuration.Ws
                 {
                     var fileData = new MultipartFile();
                     fileData.FileName = httpContent.Headers.ContentDisposition.FileName;
-                    var contentDisposition = httpContent.Headers.ContentDisposition.Name;
-                    contentDisposition = contentDisposition.Trim('"');
+                    var name = httpContent.Headers.ContentDisposition.Name;
+                    name = name.Trim('"');
                     if (!string.IsNullOrWhiteSpace(fileData.FileName))
                     {
                         fileData.FileName = fileData.FileName.Trim('"');
@@ -89,7 +89,7 @@ namespace Renlaza.Configuration.Ws
                         }
                         else
                         {
-                            request.Files[contentDisposition] = fileData;
+                            request.Files[name] = fileData;
                         }
                     }
                     else
@@ -99,7 +99,7 @@ namespace Renlaza.Configuration.Ws
                             using (StreamReader reader = new StreamReader(stream, Encoding.UTF8, true))
                             {
                                 var sValue = reader.ReadToEnd();
-                                request.Form.Add(contentDisposition, sValue);
+                                request.Form.Add(name, sValue);
                             }
                         }
                     }

@@ -55,7 +55,7 @@ namespace Renlaza.Configuration.Identity.AuthProvider.Commands
                         var result = this.AuthProviderModule.Search(new SearchExpression<AuthProviderInfo>
                         {
                             ColumnOrder = "Id",
-                            Expression = x => (int)x.AuthType == (int)AuthenticationType.ActiveDirectory
+                            Expression = x => x.AuthType == AuthenticationType.ActiveDirectory
                         });
 
                         return result.Data.FirstOrDefault();

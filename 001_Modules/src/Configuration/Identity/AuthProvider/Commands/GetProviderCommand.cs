@@ -70,7 +70,7 @@ namespace Renlaza.Configuration.Identity.AuthProvider.Commands
                     if (provider != null)
                     {
                         var config = await Task.Run(() => this.LdapConfigurationModule.GetConfig(provider.Id).FirstOrDefault());
-                        var schedule = null as ScheduleInfo;
+                        ScheduleInfo schedule = null;
 
                         if (config != null)
                         {
@@ -80,9 +80,9 @@ namespace Renlaza.Configuration.Identity.AuthProvider.Commands
                             }
                         }
 
-                        var providerId = await this.Mediator.Send(new GetDefaultProviderCommand.Request());
+                        var defaultProviderId = await this.Mediator.Send(new GetDefaultProviderCommand.Request());
                         result = new Response();
-                        result.Convert(provider, config, schedule, providerId.HasValue && providerId.Value == provider.Id);
+                        result.Convert(provider, config, schedule, defaultProviderId.HasValue && defaultProviderId.Value == provider.Id);
                     }
                 }
                 catch (Exception ex)

@@ -40,22 +40,22 @@ namespace Renlaza.Configuration.Ws
             {
                 var request = new GetApplicationsQuery.Request();
 
-                var task1 = Mediator.Send(request);
+                var applicationsTask = Mediator.Send(request);
 
                 var requestService = new GetWindowsServicesVersionsQuery.Request();
-                var task2 = Mediator.Send(requestService);
+                var serviceVersionsTask = Mediator.Send(requestService);
 
                 var requestVersion = new MultiTenant.Databases.Queries.DatabaseVersionListQuery.Request
                 {
                     ColumnOrder = nameof(MultiTenant.Databases.Queries.DatabaseVersionListQuery.ResponseInfo.ReleaseDate),
                     SortDirection = SortDirectionCode.Descending,
                 };
-                var task3 = Mediator.Send(requestVersion);
-                await Task.WhenAll(new Task[] { task1, task2, task3 });
+                var databaseVersionsTask = Mediator.Send(requestVersion);
+                await Task.WhenAll(new Task[] { applicationsTask, serviceVersionsTask, databaseVersionsTask });
 
-                response.Applications = task1.Result;
-                response.ServiceVersions = task2.Result;
-                response.DatabaseVersions = task3.Result;
+                response.Applications = applicationsTask.Result;
+                response.ServiceVersions = serviceVersionsTask.Result;
+                response.DatabaseVersions = databaseVersionsTask.Result;
             }
             catch (Exception ex)
             {
