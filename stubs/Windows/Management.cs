@@ -195,18 +195,4 @@ namespace System.Management
         {
         }
     }
-
-    public static class ManagementObjectExtensions
-    {
-        /// <summary>The property's value as <typeparamref name="T"/>; the default of T when WMI gives null.</summary>
-        public static T Property<T>(this ManagementObject managementObject, string propertyName)
-        {
-            var value = managementObject[propertyName];
-            if (value == null)
-                return default(T);
-            if (value is T typed)
-                return typed;
-            return (T)Convert.ChangeType(value, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T), CultureInfo.InvariantCulture);
-        }
-    }
 }

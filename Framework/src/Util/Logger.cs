@@ -40,7 +40,7 @@ namespace Renlaza.Common.Util
         /// <param name="logOnly">Solo registrar, no relanzar</param>
         public void HandleException(Exception exception, ExceptionHandler.PolicyName policy, bool logOnly)
         {
-            ExceptionHandler.HandleException(exception, (PolicyType)(int)policy, logOnly);
+            ExceptionHandler.HandleException(exception, (PolicyType)policy, logOnly);
         }
     }
 }

@@ -1,3 +1,4 @@
+using Renlaza.Common.Extensions;
 using System.Collections.Generic;
 using System.Linq;
 using System.Management;

@@ -60,18 +60,18 @@ namespace Renlaza.Configuration.Server.Commands
                         }
                         else
                         {
-                            string imagePath = $@"SYSTEM\CurrentControlSet\Services\{message.ServiceName}";
-                            string value = null;
+                            string serviceKeyPath = $@"SYSTEM\CurrentControlSet\Services\{message.ServiceName}";
+                            string imagePath = null;
 
 
-                            using (var serviceKey = Registry.LocalMachine.OpenSubKey(imagePath))
+                            using (var serviceKey = Registry.LocalMachine.OpenSubKey(serviceKeyPath))
                             {
-                                value = serviceKey?.GetValue("ImagePath")?.ToString();
+                                imagePath = serviceKey?.GetValue("ImagePath")?.ToString();
                             }
 
-                            if (string.Compare(clientApplication, value, true) != 0)
+                            if (string.Compare(clientApplication, imagePath, true) != 0)
                             {
-                                ServiceControllerExt.StopAndWait(service);
+                                service.StopAndWait();
 
                                 errorCode = ServiceControllerExt.Modify(message.ServiceName, clientApplication, message.DisplayName);
                             }
@@ -82,7 +82,7 @@ namespace Renlaza.Configuration.Server.Commands
                     {
                         using (ServiceController service = new ServiceController(message.ServiceName))
                         {
-                            ServiceControllerExt.StartAndWait(service);
+                            service.StartAndWait();
                         }
                     }
                 }

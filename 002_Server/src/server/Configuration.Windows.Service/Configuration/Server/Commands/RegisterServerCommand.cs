@@ -27,13 +27,13 @@ namespace Renlaza.Configuration.Server.Commands
 
         public class Handler : IAsyncRequestHandler<Request, int>
         {
-            private readonly MediatR.IMediator Mediator;
+            private readonly IMediator Mediator;
 
             private readonly IServerConfigurationService ServerConfigurationService;
 
             private readonly IServerRepository ServerRepository;
 
-            public Handler(MediatR.IMediator mediator, IServerRepository serverRepository, IServerConfigurationService serverConfigurationService)
+            public Handler(IMediator mediator, IServerRepository serverRepository, IServerConfigurationService serverConfigurationService)
             {
                 this.Mediator = mediator;
                 this.ServerRepository = serverRepository;
@@ -105,7 +105,7 @@ namespace Renlaza.Configuration.Server.Commands
             /// <summary>
             /// Obtiene la informacion de hardware del server
             /// </summary>
-            private void GetComputerSystem(ServerInfo request)
+            private void GetComputerSystem(ServerInfo server)
             {
                 using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(
                     new ObjectQuery(
@@ -117,9 +117,9 @@ namespace Renlaza.Configuration.Server.Commands
 
                         if (queryObj != null)
                         {
-                            request.MemTotal = (long)queryObj.Property<ulong>("TotalPhysicalMemory");
-                            request.LogicalProcessors = (int?)queryObj.Property<uint>("NumberOfLogicalProcessors");
-                            request.PhysicalProcessors = (int?)queryObj.Property<uint>("NumberOfProcessors");
+                            server.MemTotal = (long)queryObj.Property<ulong>("TotalPhysicalMemory");
+                            server.LogicalProcessors = (int?)queryObj.Property<uint>("NumberOfLogicalProcessors");
+                            server.PhysicalProcessors = (int?)queryObj.Property<uint>("NumberOfProcessors");
                         }
                     }
                 }
@@ -154,7 +154,7 @@ namespace Renlaza.Configuration.Server.Commands
             /// <summary>
             /// Obtiene informacion del sistema operativo
             /// </summary>
-            private void GetOperatingSystem(ServerInfo request)
+            private void GetOperatingSystem(ServerInfo server)
             {
                 using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(
                     new ObjectQuery(
@@ -165,9 +165,9 @@ namespace Renlaza.Configuration.Server.Commands
                         var queryObj = queryCollection.OfType<ManagementObject>().FirstOrDefault();
                         if (queryObj != null)
                         {
-                            request.OsName = queryObj.Property<string>("Caption");
-                            request.OsArchitecture = queryObj.Property<string>("OSArchitecture");
-                            request.OsServicePack = queryObj.Property<string>("CSDVersion");
+                            server.OsName = queryObj.Property<string>("Caption");
+                            server.OsArchitecture = queryObj.Property<string>("OSArchitecture");
+                            server.OsServicePack = queryObj.Property<string>("CSDVersion");
                         }
                     }
                 }
