@@ -10,7 +10,7 @@ namespace Renlaza.MultiTenant.Databases.Models
     [DataContract]
     public class DatabaseVersionDetailModel
     {
-        #region NunPublics Method
+        #region Public Members
 
         [DataMember(Name = "dependency")]
         public string Dependency { get; set; }

@@ -7,7 +7,7 @@ namespace Renlaza.MultiTenant.Databases
 {
     public class DatabaseVersionFileInfo
     {
-        #region NunPublics Method
+        #region Public Members
 
         public Stream Data { get; set; }
 

@@ -10,7 +10,7 @@ namespace Renlaza.MultiTenant.Databases
 {
     public class DatabaseVersionInfo
     {
-        #region NunPublics Method
+        #region Public Members
 
         public int? Dependecy { get; set; }
 

@@ -6,7 +6,7 @@ namespace Renlaza.MultiTenant.Databases
 {
     public class DatabaseVersionPackageInfo
     {
-        #region NunPublics Method
+        #region Public Members
         public byte[] File
         {
             get;

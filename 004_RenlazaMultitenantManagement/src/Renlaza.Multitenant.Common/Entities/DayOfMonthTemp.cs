@@ -12,7 +12,7 @@ namespace Renlaza.MultiTenant.Entities
     [DataContract]
     public class DayOfMonthTemp
     {
-        #region NunPublics Method
+        #region Public Members
         [DataMember(Name = "1")]
         public bool Number1 { get; set; }
 

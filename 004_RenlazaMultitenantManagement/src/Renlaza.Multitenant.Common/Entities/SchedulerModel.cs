@@ -10,7 +10,7 @@ namespace Renlaza.MultiTenant.Entities
     [DataContract]
     public class SchedulerModel
     {
-        #region NunPublics Method
+        #region Public Members
         [DataMember(Name = "cardinalDays")]
         public int Days { get; set; }
 
@@ -70,15 +70,15 @@ namespace Renlaza.MultiTenant.Entities
                 // Se convierte los dias de Cardinal a entero
                 for (var i = 0; i < 32; i++)
                 {
-                    var b = i != 0 ? i : 32;
+                    var day = i != 0 ? i : 32;
 
-                    if (schedule.Days[b])
+                    if (schedule.Days[day])
                     {
-                        schedulerModel.Days |= 1 << b;
+                        schedulerModel.Days |= 1 << day;
                     }
                     else
                     {
-                        schedulerModel.Days &= ~(1 << b);
+                        schedulerModel.Days &= ~(1 << day);
                     }
                 }
             }
@@ -104,11 +104,11 @@ namespace Renlaza.MultiTenant.Entities
             // Se convierte los dias de Entero a Cardinal
             for (var i = 0; i < 32; i++)
             {
-                var b = i != 0 ? i : 32;
+                var day = i != 0 ? i : 32;
 
                 var value = (Days & (1 << i)) != 0;
 
-                schedule.Days[b] = value;
+                schedule.Days[day] = value;
             }
             return schedule;
         }

@@ -83,8 +83,7 @@ namespace Renlaza.MultiTenant.Tasks
         {
             try
             {
-                TenantConfigurationModel config;
-                config = await Mediator.Send<TenantConfigurationModel>(new TenantSetupConfigurationQuery.Request()
+                var config = await Mediator.Send<TenantConfigurationModel>(new TenantSetupConfigurationQuery.Request()
                 {
                     TenantId = tenantId
                 });
@@ -151,8 +150,7 @@ namespace Renlaza.MultiTenant.Tasks
                 errorCount += DeployWebSites(tenantConfig.Alias, applications, actions);
 
                 // Servicios Windows
-                var errorCountSvcs = await DeployServices(services, actions);
-                errorCount += errorCountSvcs;
+                errorCount += await DeployServices(services, actions);
 
                 EndDeploy(tenantConfig.Id, errorCount <= 0);
             }
@@ -387,7 +385,7 @@ namespace Renlaza.MultiTenant.Tasks
                 }).Wait();
         }
 
-        private DeployResourceStatus SetActionStatus(TenantDeployActionInfo action)
+        private DeployResourceStatus GetFailedStatus(TenantDeployActionInfo action)
         {
             var status = DeployResourceStatus.InstallFailed;
             switch (action.DeployStatus)
@@ -406,7 +404,7 @@ namespace Renlaza.MultiTenant.Tasks
         /// <param name="ex"></param>
         private void UpdateAction(TenantDeployActionInfo action, Exception ex)
         {
-            var status = SetActionStatus(action);
+            var status = GetFailedStatus(action);
             UpdateAction(action.Id, status, ex.ToString());
         }
         /// <summary>

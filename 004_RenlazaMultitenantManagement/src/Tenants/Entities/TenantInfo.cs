@@ -84,19 +84,17 @@ namespace Renlaza.MultiTenant.Tenants
         /// </summary>
         public ConnectionStringInfo GetConnectionInfo()
         {
+            var configuration = new ObjectInfo { Properties = ExtendedConfiguration };
+            return new ConnectionStringInfo
             {
-                var configuration = new ObjectInfo { Properties = ExtendedConfiguration };
-                return new ConnectionStringInfo
-                {
-                    Encrypt = configuration.GetProperty<bool>("Encrypt"),
-                    Password = Password,
-                    Provider = ProviderName,
-                    Schema = Schema,
-                    Server = Server,
-                    TrustServerCertificate = configuration.GetProperty<bool>("TrustServerCertificate"),
-                    UserName = UserName
-                };
-            }
+                Encrypt = configuration.GetProperty<bool>("Encrypt"),
+                Password = Password,
+                Provider = ProviderName,
+                Schema = Schema,
+                Server = Server,
+                TrustServerCertificate = configuration.GetProperty<bool>("TrustServerCertificate"),
+                UserName = UserName
+            };
         }
     }
 }

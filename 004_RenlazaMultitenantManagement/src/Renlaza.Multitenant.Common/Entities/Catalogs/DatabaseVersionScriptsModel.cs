@@ -7,7 +7,7 @@ namespace Renlaza.MultiTenant.Databases.Models
 {
     public class DatabaseVersionScriptsModel
     {
-        #region NunPublics Method
+        #region Public Members
 
         public List<string> Scripts { get; set; }
 

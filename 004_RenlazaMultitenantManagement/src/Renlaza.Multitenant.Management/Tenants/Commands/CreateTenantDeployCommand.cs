@@ -1,5 +1,6 @@
 using Renlaza.Common.Exceptions;
 using Renlaza.Common.Modules;
+using Renlaza.MultiTenant.Tasks;
 using Renlaza.MultiTenant.Tenants.Repositories;
 using MediatR;
 using System;
@@ -84,13 +85,13 @@ namespace Renlaza.MultiTenant.Tenants.Commands
             {
                 var parameters = new Dictionary<string, string>
                 {
-                    { "TENANT_ID", tenantId.ToString() }
+                    { TenantDeployTask.PARAMETER_TENANT_ID, tenantId.ToString() }
                 };
 
                 var task = new Common.Entities.TaskExecuteInfo
                 {
                     Parameters = parameters,
-                    TaskId = 101
+                    TaskId = TenantDeployTask.DEPLOY_TASK_ID
                 };
 
                 Worker.Execute(task, 0);

@@ -27,9 +27,9 @@ namespace Renlaza.MultiTenant.Tenants.Queries
 
                 try
                 {
-                    var users = await TenantQuery.AutoComplete(message.Search);
+                    var tenants = await TenantQuery.AutoComplete(message.Search);
 
-                    response.AddRange(users.Select(x => new KeyValuePairDto { Key = x.Id.ToString(), Value = x.Alias }));
+                    response.AddRange(tenants.Select(x => new KeyValuePairDto { Key = x.Id.ToString(), Value = x.Alias }));
                 }
                 catch (Exception ex)
                 {

@@ -41,7 +41,7 @@ namespace Renlaza.MultiTenant.Infraestructure.Data.Repositories
 
                 using (MultiTenantContext context = CreateContext())
                 {
-                    currentVersion = await context.DatabaseVersion.FirstOrDefaultAsync(x => (int)x.Provider == (int)provider && x.Version == version);
+                    currentVersion = await context.DatabaseVersion.FirstOrDefaultAsync(x => x.Provider == provider && x.Version == version);
                 }
                 if (currentVersion != null) {
                     long size= 0L;
@@ -120,7 +120,7 @@ namespace Renlaza.MultiTenant.Infraestructure.Data.Repositories
             {
                 using (MultiTenantContext context = CreateContext())
                 {
-                    var databaseVersion = await context.DatabaseVersion.Join(context.DatabaseVersionPackage, v => v.Id, p => p.VersionId, (v, p) => new { v, p }).Where(x => (int)x.v.Provider == (int)provider && x.v.Version == version).Select(h__TransparentIdentifier0 => h__TransparentIdentifier0.p).FirstOrDefaultAsync();
+                    var databaseVersion = await context.DatabaseVersion.Join(context.DatabaseVersionPackage, v => v.Id, p => p.VersionId, (v, p) => new { v, p }).Where(x => x.v.Provider == provider && x.v.Version == version).Select(x => x.p).FirstOrDefaultAsync();
 
                     if (databaseVersion != null)
                     {
@@ -167,7 +167,7 @@ namespace Renlaza.MultiTenant.Infraestructure.Data.Repositories
             {
                 using (MultiTenantContext context = CreateContext())
                 {
-                    result = await context.DatabaseVersion.Join(context.DatabaseVersionPackage, v => v.Id, p => p.VersionId, (v, p) => new { v, p }).Where(x => (int)x.v.Provider == (int)provider && x.v.Version == version).Select(h__TransparentIdentifier0 => h__TransparentIdentifier0.p).SingleOrDefaultAsync();
+                    result = await context.DatabaseVersion.Join(context.DatabaseVersionPackage, v => v.Id, p => p.VersionId, (v, p) => new { v, p }).Where(x => x.v.Provider == provider && x.v.Version == version).Select(x => x.p).SingleOrDefaultAsync();
 
                 }
             }

@@ -118,7 +118,7 @@ namespace Renlaza.MultiTenant.Infraestructure.Data.Repositories
                     var info = await context.DatabaseVersion.LeftJoin(context.DatabaseVersionPackage, v => v.Id, p => p.VersionId, (v, p) => new { v, p }).Where(x => x.v.Provider == provider && x.v.Version == version).Select(x => new { x.p.FileName, fileSize = x.p.Size, x.v.Data, x.v.Dependecy, x.v.Id, x.v.Provider, x.v.ReleaseDate, x.v.Version }).SingleOrDefaultAsync();
                     if (info != null)
                     {
-                        var metadata = ADBT.Infrastructure.DbPackages.Services.DbPackageJsonSerializer.Deserialize(info.Data);
+                        var metadata = DbPackageJsonSerializer.Deserialize(info.Data);
                         result = new DatabaseVersionDetailModel
                         {
                             FileName = info.FileName,

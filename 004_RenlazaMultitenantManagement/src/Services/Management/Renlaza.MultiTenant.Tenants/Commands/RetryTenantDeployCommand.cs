@@ -43,10 +43,10 @@ namespace Renlaza.MultiTenant.Tenants.Commands
                     if (tenant != null && tenant.Status == TenantStatusCode.WithError)
                     {
                         var webSites = await TenantQueryRepository.GetWebSitesDetail(tenant.Id);
-                        var webServices = await TenantQueryRepository.GetServices(tenant.Id);
+                        var windowsServices = await TenantQueryRepository.GetServices(tenant.Id);
 
                         SetWebSites(tenant.Id, webSites);
-                        SetWindowsServices(tenant.Id, webServices);
+                        SetWindowsServices(tenant.Id, windowsServices);
 
                         response = tenant.Id;
                     }

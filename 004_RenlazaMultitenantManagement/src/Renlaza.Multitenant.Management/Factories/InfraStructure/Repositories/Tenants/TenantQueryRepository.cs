@@ -109,7 +109,7 @@ namespace Renlaza.MultiTenant.Infraestructure.Data.Repositories
             {
                 using (var context = this.CreateContext())
                 {
-                    tenantApp = await context.TenantApplication.FirstOrDefaultAsync(x => (int)x.Application == (int)ApplicationCode.AFI && x.TenantId == id);
+                    tenantApp = await context.TenantApplication.FirstOrDefaultAsync(x => x.Application == ApplicationCode.AFI && x.TenantId == id);
                 }
             }
             catch (Exception exception)

@@ -41,14 +41,14 @@ namespace Renlaza.MultiTenant.Databases.Queries
                 Response result = null;
                 try
                 {
-                    var versions = await PackagesRepository.Get(message.Provider, message.Version);
-                    if (versions != null)
+                    var package = await PackagesRepository.Get(message.Provider, message.Version);
+                    if (package != null)
                     {
                         result = new Response
                         {
-                            FileName = versions.FileName,
-                            Size = versions.Size,
-                            Stream = versions.Stream
+                            FileName = package.FileName,
+                            Size = package.Size,
+                            Stream = package.Stream
                         };
                     }
                 }
